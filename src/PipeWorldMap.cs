@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Uses the diorama behaviour unchanged under its own component type.
+/// </summary>
+public class PipeWorldMap : LevelDiorama {
+
+}

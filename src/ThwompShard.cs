@@ -1,0 +1,79 @@
+using UnityEngine;
+using System.Collections;
+
+/// <summary>
+/// metadata[0] of 0 makes player contact harmful. Any other value makes player contact send the
+/// shard back to the boss.
+/// </summary>
+public class ThwompShard : EntityController {
+    [HideInInspector]
+    public ThwompKingController boss;
+
+    protected override void Start() {
+        base.Start();
+        terminalVelocity = -6f;
+    }
+
+	protected override void Update() {
+        base.Update();
+        if (alive && loaded && GameManager.allowEntityMovement) {
+            Vector3 euler = transform.rotation.eulerAngles;
+            transform.rotation = Quaternion.Euler(euler.x, euler.y, euler.z - 720f * Time.deltaTime);
+        }
+    }
+
+    protected override void OnCollisionStay2D(Collision2D collider) {
+        if (collider.gameObject.layer == 4)
+            EnterWater(true);
+        if (alive) {
+            GameObject obj = collider.gameObject;
+            if (obj.tag == "Player") {
+                // An invincible player shatters it before metadata is checked.
+                if (obj.GetComponent<PlayerBehavior>().invincibility > 0f) {
+                    EnableMovement(false);
+                    FindObjectOfType<AudioManager>().PlaySound("Break");
+                    DropTimers();
+                    StartCoroutine(DieAfterTime());
+                    return;
+                } else if (metadata[0] == 0f) {
+                    if (IsStompedBy(obj) && obj.GetComponent<PlayerBehavior>().mount == "Yoshi") {
+                        StompedByYoshi(obj.GetComponent<PlayerBehavior>(), true);
+                        return;
+                    }
+                    obj.GetComponent<PlayerBehavior>().TakeDamage();
+                    return;
+                }
+                // Here metadata[0] is non-zero, so touching the player counts as a parry.
+                StartCoroutine(Parried());
+                return;
+            } else if (obj.tag == "PlayerProjectile" || obj.tag == "PlayerMelee") {
+                StartCoroutine(Parried());
+                return;
+            } else if (obj.layer == 6) {
+                FindObjectOfType<AudioManager>().PlaySound("Break");
+                StartCoroutine(DieAfterTime());
+            } else if (obj == boss) {
+                FindObjectOfType<AudioManager>().PlaySound("Break");
+                StartCoroutine(DieAfterTime());
+            }
+        }
+    }
+
+    /// <summary>
+    /// Moves 0.8 of the way to the boss in steps of 0.04, one every 0.015 s, with gravity off. Then
+    /// it notifies the boss and breaks.
+    /// </summary>
+    private IEnumerator Parried() {
+        Vector3 startPos = transform.position;
+        rb.gravityScale = 0f;
+        float t = 0f;
+        while (t < 0.8) {
+            t += 0.04f;
+            transform.position = Vector3.Lerp(startPos, boss.transform.position, t);
+            yield return new WaitForSeconds(0.015f);
+        }
+        boss.Parried();
+        FindObjectOfType<AudioManager>().PlaySound("Break");
+        StartCoroutine(DieAfterTime());
+    }
+}
