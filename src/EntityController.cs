@@ -1521,7 +1521,7 @@ public class EntityController : MonoBehaviour {
         StartCoroutine(DieAfterTime(0f));
     }
 
-    public virtual IEnumerator DieAfterTime(float t) {
+    public virtual IEnumerator DieAfterTime(float t = 0f) {
         if (alive) {
             // These two just spawn their debris and vanish, with no death animation or drop.
             if (entityName == "SpikeBall" || entityName == "ThwompShard") {

@@ -11,8 +11,8 @@ public class StartScreen : MonoBehaviour
     void Start()
     {
         gameObject.SetActive(true);
-        // The quit button is kept only on the Computer platform.
-        if (GameManager.platform != GameManager.Platform.Computer)
+        // The quit button is kept only on the desktop (Download) platform.
+        if (GameManager.platform != GameManager.Platform.Download)
         {
             Destroy(quitGame);
         }

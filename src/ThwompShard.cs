@@ -52,7 +52,7 @@ public class ThwompShard : EntityController {
             } else if (obj.layer == 6) {
                 FindObjectOfType<AudioManager>().PlaySound("Break");
                 StartCoroutine(DieAfterTime());
-            } else if (obj == boss) {
+            } else if (boss != null && obj == boss.gameObject) {
                 FindObjectOfType<AudioManager>().PlaySound("Break");
                 StartCoroutine(DieAfterTime());
             }

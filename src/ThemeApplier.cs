@@ -1,0 +1,84 @@
+using UnityEngine;
+
+/// <summary>
+/// Gives its object the sprite and animation of the current game style and area theme. An empty
+/// theme matches any area; the "Ground" set is the fallback.
+/// </summary>
+public class ThemeApplier : MonoBehaviour
+{
+    public Spriteset[] spritesets;
+    [HideInInspector]
+    public SubareaZone thisZone;
+    protected bool triggered;
+
+    protected virtual void Start()
+    {
+        SubareaZone zone = FindObjectOfType<SubareaZone>();
+        if (zone != null)
+            ApplyTheme(zone);
+    }
+
+    public virtual void ApplyTheme(SubareaZone zone)
+    {
+        thisZone = zone;
+        SpriteRenderer spriteRenderer = GetComponent<SpriteRenderer>();
+        if (spriteRenderer != null)
+            spriteRenderer.sprite = GetThemeSprite(zone);
+        Animator animator = GetComponent<Animator>();
+        if (animator != null)
+            animator.runtimeAnimatorController = GetThemeAnimation(zone);
+        triggered = true;
+    }
+
+    Spriteset GetSpriteset(string theme)
+    {
+        foreach (Spriteset s in spritesets)
+        {
+            if (s.gameStyle == GameManager.gamestyle && (s.theme == theme || s.theme == ""))
+                return s;
+        }
+        foreach (Spriteset s in spritesets)
+        {
+            if (s.gameStyle == GameManager.gamestyle && s.theme == "Ground")
+                return s;
+        }
+        return null;
+    }
+
+    SubareaZone CurrentZone()
+    {
+        return thisZone != null ? thisZone : FindObjectOfType<SubareaZone>();
+    }
+
+    public Sprite GetThemeSprite()
+    {
+        return GetThemeSprite(CurrentZone());
+    }
+
+    public Sprite GetThemeSprite(SubareaZone zone)
+    {
+        return GetThemeSprite(zone != null ? zone.theme : "Ground");
+    }
+
+    public Sprite GetThemeSprite(string theme)
+    {
+        Spriteset s = GetSpriteset(theme);
+        return s != null ? s.sprite : null;
+    }
+
+    public RuntimeAnimatorController GetThemeAnimation()
+    {
+        return GetThemeAnimation(CurrentZone());
+    }
+
+    public RuntimeAnimatorController GetThemeAnimation(SubareaZone zone)
+    {
+        return GetThemeAnimation(zone != null ? zone.theme : "Ground");
+    }
+
+    public RuntimeAnimatorController GetThemeAnimation(string theme)
+    {
+        Spriteset s = GetSpriteset(theme);
+        return s != null ? s.animation : null;
+    }
+}

@@ -1,0 +1,110 @@
+// The host's small part, kept apart from the Unity names: what the engine does around the
+// scripts. It builds a scene's objects with their Awake held until the build is done, steps
+// frames, sets the input, makes two objects touch and holds prefabs outside the scene.
+using System;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace StandIn
+{
+    public static class Host
+    {
+        // Clears every object, the clock, the input and the scene, and reads PlayerPrefs anew.
+        public static void Reset(string scene = "")
+        {
+            Engine.Reset();
+            Input.Reset();
+            PlayerPrefs.Reload();
+            SceneManager.Reset(scene);
+            Time.timeScale = 1f;
+            Time.time = Time.fixedTime = Time.timeSinceLevelLoad = 0f;
+            Time.deltaTime = Time.unscaledDeltaTime = 0f;
+        }
+
+        // The exceptions that scripts threw since the last Reset; each was logged and the game went on.
+        public static System.Collections.Generic.IReadOnlyList<Exception> Errors => Engine.errors;
+
+        // Runs build with Awake held, as a scene's objects are all in place before any wakes.
+        public static void Build(Action build)
+        {
+            Engine.building++;
+            try { build(); }
+            finally { Engine.building--; }
+            Engine.WakeAll();
+        }
+
+        // Keeps go (and its children) outside the scene: Find* don't see it and no life cycle runs.
+        public static GameObject Prefab(GameObject go)
+        {
+            go.asset = true;
+            return go;
+        }
+
+        public static void Step(float dt = 1f / 60f) => Engine.Step(dt);
+        public static void Run(int frames, float dt = 1f / 60f) { for (int i = 0; i < frames; i++) Engine.Step(dt); }
+        public static void RunSeconds(float seconds, float dt = 1f / 60f) => Run(Mathf.CeilToInt(seconds / dt - 1e-4f), dt);
+
+        // Holds or releases a key ("z", "space", "joystick button 4") or a mouse button ("mouse 0").
+        public static void Key(string key, bool held)
+        {
+            if (!key.StartsWith("mouse ") && !Input.keyNames.Contains(key)) throw new ArgumentException("unknown key " + key);
+            Input.Set(key, held);
+        }
+        // Holds the keys for one frame.
+        public static void Press(params string[] keys)
+        {
+            foreach (string k in keys) Key(k, true);
+            Step();
+            foreach (string k in keys) Key(k, false);
+        }
+        public static void Axis(string name, float value) => Input.axes[name] = value;
+        public static void Mouse(Vector3 position) => Input.mousePosition = position;
+        public static void Touches(int count)
+        {
+            Input.touches.Clear();
+            for (int i = 0; i < count; i++) Input.touches.Add(new Touch());
+        }
+
+        public enum Phase { Enter, Stay, Exit }
+
+        // The two meet for one physics step: enter, stay and exit on both sides.
+        public static void Touch(GameObject a, GameObject b)
+        {
+            Contact(a, b, Phase.Enter);
+            Contact(a, b, Phase.Stay);
+            Contact(a, b, Phase.Exit);
+        }
+
+        // One contact message on both sides; a trigger collider on either makes it a trigger message.
+        public static void Contact(GameObject a, GameObject b, Phase phase)
+        {
+            Collider2D ca = a.GetComponent<Collider2D>(), cb = b.GetComponent<Collider2D>();
+            bool trigger = (ca != null && ca.isTrigger) || (cb != null && cb.isTrigger);
+            Send(a, b, ca, cb, phase, trigger);
+            Send(b, a, cb, ca, phase, trigger);
+        }
+
+        static void Send(GameObject self, GameObject other, Collider2D own, Collider2D theirs, Phase phase, bool trigger)
+        {
+            if (self.destroyed || other.destroyed || !self.activeInHierarchy) return;
+            string message = (trigger ? "OnTrigger" : "OnCollision") + phase + "2D";
+            object arg;
+            if (trigger) arg = theirs ?? other.AddComponent<BoxCollider2D>();
+            else
+            {
+                Vector2 d = self.transform.position - other.transform.position;
+                Vector2 normal = Mathf.Abs(d.x) > Mathf.Abs(d.y) ? new Vector2(Mathf.Sign(d.x), 0) : new Vector2(0, Mathf.Sign(d.y));
+                Rigidbody2D ra = self.GetComponent<Rigidbody2D>(), rb = other.GetComponent<Rigidbody2D>();
+                arg = new Collision2D
+                {
+                    gameObject = other, collider = theirs, otherCollider = own,
+                    relativeVelocity = (rb == null ? Vector2.zero : rb.velocity) - (ra == null ? Vector2.zero : ra.velocity),
+                    contacts = new[] { new ContactPoint2D { point = (self.transform.position + other.transform.position) / 2f, normal = normal } }
+                };
+            }
+            foreach (MonoBehaviour m in self.GetComponents<MonoBehaviour>())
+                if (!m.destroyed && m.enabled && Engine.Method(m.GetType(), message) != null) Engine.Call(m, message, arg);
+        }
+    }
+}
