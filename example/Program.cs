@@ -34,7 +34,11 @@ public static class Program
             {
                 if (words.Length == 0) Host.Step();
                 else if (int.TryParse(words[0], out int frames)) Host.Run(frames);
-                else if (words[0] == "touch" && words.Length == 3) Host.Touch(Named(words[1]), Named(words[2]));
+                else if (words[0] == "touch" && words.Length == 3)
+                {
+                    GameObject a = Named(words[1]), b = Named(words[2]);
+                    Host.Step(() => Host.Touch(a, b));
+                }
                 else Host.Press(string.Join(" ", words));
             }
             catch (ArgumentException e)

@@ -12,8 +12,14 @@ public static class Scenes
 {
     public const string TitleScene = "Title", LevelScene = "World 1-1";
 
+    static bool registered;
+
     // Builds a scene's objects whenever SceneManager loads it.
-    public static void Register() => SceneManager.sceneLoaded += (scene, mode) => Build(scene.name);
+    public static void Register()
+    {
+        if (!registered) SceneManager.sceneLoaded += (scene, mode) => Build(scene.name);
+        registered = true;
+    }
 
     public static void Build(string name)
     {

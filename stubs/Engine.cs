@@ -169,7 +169,7 @@ namespace UnityEngine
                 if (!b.destroyed && b.started && b.isActiveAndEnabled) Message(b, name);
         }
 
-        internal static void Step(float dt)
+        internal static void Step(float dt, Action contacts = null)
         {
             frame++;
             Time.unscaledDeltaTime = dt;
@@ -190,6 +190,7 @@ namespace UnityEngine
                 Time.deltaTime = frameDelta;
             }
 
+            contacts?.Invoke();
             Time.time += Time.deltaTime;
             Time.timeSinceLevelLoad += Time.deltaTime;
             Broadcast("Update");

@@ -42,6 +42,8 @@ namespace StandIn
         }
 
         public static void Step(float dt = 1f / 60f) => Engine.Step(dt);
+        // One frame whose physics part reports the given contacts.
+        public static void Step(Action contacts, float dt = 1f / 60f) => Engine.Step(dt, contacts);
         public static void Run(int frames, float dt = 1f / 60f) { for (int i = 0; i < frames; i++) Engine.Step(dt); }
         public static void RunSeconds(float seconds, float dt = 1f / 60f) => Run(Mathf.CeilToInt(seconds / dt - 1e-4f), dt);
 
