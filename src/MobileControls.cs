@@ -37,7 +37,7 @@ public class MobileControls : MonoBehaviour
             joystick.OnPointerUp(null);
             elements.SetActive(false);
 
-            MobileButton[] b = elements.GetComponentsInChildren<MobileButton>();
+            MobileButton[] b = elements.GetComponentsInChildren<MobileButton>(true);
             foreach (MobileButton button in b)
             {
                 button.StopAllCoroutines();

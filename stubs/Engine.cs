@@ -172,6 +172,7 @@ namespace UnityEngine
         internal static void Step(float dt, Action contacts = null)
         {
             frame++;
+            Input.NewFrame();
             Time.unscaledDeltaTime = dt;
             Time.realtimeSinceStartup += dt;
             Time.deltaTime = dt * Time.timeScale;
@@ -198,7 +199,6 @@ namespace UnityEngine
             RunCoroutines(c => !(c.waitingOn is WaitForEndOfFrame) && !(c.waitingOn is WaitForFixedUpdate));
             Broadcast("LateUpdate");
             RunCoroutines(c => c.waitingOn is WaitForEndOfFrame);
-            Input.EndFrame();
             EndOfFrame();
         }
 

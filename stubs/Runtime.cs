@@ -114,6 +114,7 @@ namespace UnityEngine
     public static class Input
     {
         internal static readonly HashSet<string> held = new HashSet<string>(), down = new HashSet<string>(), up = new HashSet<string>();
+        static readonly HashSet<string> nextDown = new HashSet<string>(), nextUp = new HashSet<string>();
         internal static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
         internal static readonly List<Touch> touches = new List<Touch>();
         static readonly Dictionary<string, string> buttons = new Dictionary<string, string>
@@ -165,13 +166,19 @@ namespace UnityEngine
         }
         public static float GetAxis(string name) => GetAxisRaw(name);
 
+        // A press or release set between frames is "down" or "up" through the next frame.
         internal static void Set(string key, bool pressed)
         {
-            if (pressed) { if (held.Add(key)) down.Add(key); }
-            else if (held.Remove(key)) up.Add(key);
+            if (pressed) { if (held.Add(key)) nextDown.Add(key); }
+            else if (held.Remove(key)) nextUp.Add(key);
         }
-        internal static void EndFrame() { down.Clear(); up.Clear(); }
-        internal static void Reset() { held.Clear(); down.Clear(); up.Clear(); axes.Clear(); touches.Clear(); mousePosition = Vector3.zero; }
+        internal static void NewFrame()
+        {
+            down.Clear(); up.Clear();
+            down.UnionWith(nextDown); up.UnionWith(nextUp);
+            nextDown.Clear(); nextUp.Clear();
+        }
+        internal static void Reset() { held.Clear(); down.Clear(); up.Clear(); nextDown.Clear(); nextUp.Clear(); axes.Clear(); touches.Clear(); mousePosition = Vector3.zero; }
     }
 
     // ---------------- rendering and animation (data only) ----------------
