@@ -21,12 +21,16 @@ public class ThemeApplier : MonoBehaviour
     public virtual void ApplyTheme(SubareaZone zone)
     {
         thisZone = zone;
+        // With no set for this style and theme the object keeps the art it has.
+        Spriteset s = GetSpriteset(zone != null ? zone.theme : "Ground");
+        if (s == null)
+            return;
         SpriteRenderer spriteRenderer = GetComponent<SpriteRenderer>();
         if (spriteRenderer != null)
-            spriteRenderer.sprite = GetThemeSprite(zone);
+            spriteRenderer.sprite = s.sprite;
         Animator animator = GetComponent<Animator>();
         if (animator != null)
-            animator.runtimeAnimatorController = GetThemeAnimation(zone);
+            animator.runtimeAnimatorController = s.animation;
         triggered = true;
     }
 
