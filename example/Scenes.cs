@@ -52,8 +52,8 @@ public static class Scenes
     };
 
     // The sound names that the scripts play; music tracks loop and are not effects.
-    static readonly string[] Music = { "Ground", "Star", "PSwitch", "GottaGo", "TakingNotes", "TakingNotesHurryUp", "Hurry Up", "Death", "MoonCollect" };
-    static readonly string[] Effects = { "Knock", "Stomp", "Break", "Blaster", "Bump", "BigCoin", "InventoryClose", "Inventory", "Fireball", "Coin", "Alert", "Vine", "Timer", "Thwomp", "Spring", "Roulette", "Output", "OnOff", "Note", "Note2", "Note3", "Note4", "Note5", "Magic", "Iceball", "Hatch", "Hammer", "Freeze", "DryBones", "1up", "Pause", "Damage", "Powerup", "Collect1", "Collect2", "Collect3", "Collect4", "CollectAll5" };
+    static readonly string[] Music = { "Ground", "Star", "PSwitch", "GottaGo", "TakingNotes", "TakingNotesHurryUp", "Hurry Up", "Death" };
+    static readonly string[] Effects = { "Knock", "Stomp", "Break", "Blaster", "Bump", "BigCoin", "InventoryClose", "Inventory", "Fireball", "Coin", "Alert", "Vine", "Timer", "Thwomp", "Spring", "Roulette", "Output", "OnOff", "Note", "Note2", "Note3", "Note4", "Note5", "Magic", "Iceball", "Hatch", "Hammer", "Freeze", "DryBones", "1up", "Pause", "Damage", "Powerup", "MoonCollect", "Collect1", "Collect2", "Collect3", "Collect4", "CollectAll5" };
 
     static void Common(bool level)
     {

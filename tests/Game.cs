@@ -43,10 +43,11 @@ public static class Game
         Host.Reset(scene);
     }
 
-    // Loads a scene of the example and runs its first frame.
-    public static void Load(string scene)
+    // Loads a scene of the example, after setup, and runs its first frames.
+    public static void Load(string scene, Action setup = null)
     {
         Reset();
+        setup?.Invoke();
         SceneManager.LoadScene(scene);
         Host.Step();
         Host.Step();
