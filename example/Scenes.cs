@@ -119,7 +119,7 @@ public static class Scenes
     }
 
     // A walker or item that the stand-in's physics leaves in place: no gravity, always loaded.
-    static EntityController Entity(GameObject go, string entityName, float vel, params float[] metadata)
+    public static EntityController Entity(GameObject go, string entityName, float vel, params float[] metadata)
     {
         Add<SpriteRenderer>(go);
         Add<Animator>(go);
