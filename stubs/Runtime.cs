@@ -248,6 +248,7 @@ namespace UnityEngine
         public float GetFloat(string name) => parameters.TryGetValue(name, out object v) && v is float f ? f : 0f;
         public bool IsTriggerSet(string name) => triggers.Contains(name);
         public void Play(string stateName) => parameters["@state"] = stateName;
+        public string GetStateName() => parameters.TryGetValue("@state", out object v) ? (string)v : null;
     }
 
     public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
