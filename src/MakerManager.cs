@@ -11,7 +11,7 @@ public class MakerManager : MonoBehaviour
     public static MakerManager instance;
 
     /// <summary>
-    /// Start never creates this set, so it must be assigned before AddTile runs.
+    /// Created in Start, before any tile is added.
     /// </summary>
     public HashSet<Chunk> chunks;
     public PointerMode pointerMode;
@@ -21,6 +21,7 @@ public class MakerManager : MonoBehaviour
     void Start()
     {
         instance = this;
+        chunks = new HashSet<Chunk>();
 
         pointerMode = PointerMode.Place;
         selectedTile = null;

@@ -434,7 +434,8 @@ namespace UnityEngine
             if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t) || t.IsValueType) return true;
             if (t.IsArray) return Serializable(t.GetElementType());
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Serializable(t.GetGenericArguments()[0]);
-            return t.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(t);
+            // Unity serializes the project's own [Serializable] classes, not the framework's collections.
+            return t.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(t) && !(t.Namespace ?? "").StartsWith("System");
         }
 
         // Unity's serializer leaves no serialized field null: strings read "", arrays and lists are
@@ -480,7 +481,7 @@ namespace UnityEngine
                     return nl;
             }
             Type t = v.GetType();
-            if (t.IsValueType || !t.IsDefined(typeof(SerializableAttribute), false)) return v;
+            if (t.IsValueType || !Serializable(t)) return v;
             object n = Activator.CreateInstance(t, true);
             CopyFields(v, n, map);
             return n;
