@@ -119,13 +119,14 @@ public static class Scenes
     }
 
     // A walker or item that the stand-in's physics leaves in place: no gravity, always loaded.
-    public static EntityController Entity(GameObject go, string entityName, float vel, params float[] metadata)
+    public static EntityController Entity(GameObject go, string entityName, float vel, params float[] metadata) => Entity<EntityController>(go, entityName, vel, metadata);
+    public static T Entity<T>(GameObject go, string entityName, float vel, params float[] metadata) where T : EntityController
     {
         Add<SpriteRenderer>(go);
         Add<Animator>(go);
         Add<Rigidbody2D>(go, r => r.gravityScale = 0f);
         Add<BoxCollider2D>(go);
-        return Add<EntityController>(go, e => { e.entityName = entityName; e.vel = vel; e.metadata = metadata; e.alwaysLoaded = true; e.groundMask = 1 << 6; });
+        return Add<T>(go, e => { e.entityName = entityName; e.vel = vel; e.metadata = metadata; e.alwaysLoaded = true; e.groundMask = 1 << 6; });
     }
 
     static void BuildLevel()

@@ -32,11 +32,7 @@ public class BlockTests
         return block;
     }
 
-    static PlayerBehavior Level()
-    {
-        Game.Load(Scenes.LevelScene);
-        return UnityEngine.Object.FindObjectOfType<PlayerBehavior>();
-    }
+    static PlayerBehavior Level() => Game.Level();
 
     [Fact]
     public void ASmallPlayerBumpsABrickAndABigOneBreaksIt()

@@ -10,29 +10,10 @@ public class BossTests
 {
     static PlayerBehavior player;
 
-    static void LoadLevel()
-    {
-        Game.Load(Scenes.LevelScene);
-        player = UnityEngine.Object.FindObjectOfType<PlayerBehavior>();
-    }
+    static void LoadLevel() => player = Game.Level();
 
-    static T Boss<T>(string entityName, float x, Action<T> set = null) where T : EntityController
-    {
-        T boss = null;
-        Host.Build(() =>
-        {
-            GameObject go = Scenes.Obj(entityName, tag: "Entity");
-            go.transform.position = new Vector3(x, 0, 0);
-            Scenes.Add<SpriteRenderer>(go);
-            Scenes.Add<Animator>(go);
-            Scenes.Add<Rigidbody2D>(go, r => r.gravityScale = 0f);
-            Scenes.Add<BoxCollider2D>(go);
-            Scenes.Add<ThemeApplier>(go);
-            boss = Scenes.Add<T>(go, b => { b.entityName = entityName; b.vel = -1f; b.alwaysLoaded = true; set?.Invoke(b); });
-        });
-        Host.Step();
-        return boss;
-    }
+    static T Boss<T>(string entityName, float x, Action<T> set = null) where T : EntityController =>
+        Game.Entity<T>(entityName, entityName, x, -1f, set);
 
     static GameObject Shot(string name, string entityName)
     {

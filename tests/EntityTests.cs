@@ -8,11 +8,7 @@ public class EntityTests
 {
     static PlayerBehavior player;
 
-    static PlayerBehavior Level()
-    {
-        Game.Load(Scenes.LevelScene);
-        return player = UnityEngine.Object.FindObjectOfType<PlayerBehavior>();
-    }
+    static PlayerBehavior Level() => player = Game.Level();
 
     static GameObject Prefab(string name, string entityName, float vel = 1f, params float[] metadata)
     {
@@ -26,16 +22,8 @@ public class EntityTests
     static EntityController Enemy(string entityName, float x, params float[] metadata) => Enemy(entityName, x, null, metadata);
     static EntityController Enemy(string entityName, float x, Action<EntityController> set, params float[] metadata)
     {
-        EntityController e = null;
-        Host.Build(() =>
-        {
-            GameObject go = Scenes.Obj(entityName + x, tag: "Entity");
-            go.transform.position = new Vector3(x, 0, 0);
-            e = Scenes.Entity(go, entityName, -1f, metadata);
-            Scenes.Add<ThemeApplier>(go);
-            set?.Invoke(e);
-        });
-        Host.Run(12);
+        EntityController e = Game.Entity(entityName + x, entityName, x, -1f, set, metadata);
+        Host.Run(11);
         return e;
     }
 

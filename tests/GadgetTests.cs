@@ -9,11 +9,7 @@ public class GadgetTests
 {
     static PlayerBehavior player;
 
-    static void LoadLevel()
-    {
-        Game.Load(Scenes.LevelScene);
-        player = UnityEngine.Object.FindObjectOfType<PlayerBehavior>();
-    }
+    static void LoadLevel() => player = Game.Level();
 
     static Cloud MakeCloud(float x, GameObject rider, float despawn = 5f)
     {

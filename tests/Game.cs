@@ -53,7 +53,29 @@ public static class Game
         Host.Step();
     }
 
-    public static GameObject Find(string name) => GameObject.Find(name);
+    // The example's level, and its player.
+    public static PlayerBehavior Level()
+    {
+        Load(Scenes.LevelScene);
+        return UnityEngine.Object.FindObjectOfType<PlayerBehavior>();
+    }
+
+    // A themed entity of type T at x, 0, built into the scene and past its first frame.
+    public static T Entity<T>(string name, string entityName, float x, float vel, Action<T> set = null, params float[] metadata) where T : EntityController
+    {
+        T e = null;
+        Host.Build(() =>
+        {
+            GameObject go = Scenes.Obj(name, tag: "Entity");
+            go.transform.position = new Vector3(x, 0, 0);
+            e = Scenes.Entity<T>(go, entityName, vel, metadata);
+            Scenes.Add<ThemeApplier>(go);
+            set?.Invoke(e);
+        });
+        Host.Step();
+        return e;
+    }
+
     public static T Get<T>(string name) => GameObject.Find(name).GetComponent<T>();
 
     // The sounds that are playing now.

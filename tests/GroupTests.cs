@@ -7,29 +7,10 @@ using Xunit;
 
 public class GroupTests
 {
-    static PlayerBehavior Level()
-    {
-        Game.Load(Scenes.LevelScene);
-        return UnityEngine.Object.FindObjectOfType<PlayerBehavior>();
-    }
+    static PlayerBehavior Level() => Game.Level();
 
-    static T Make<T>(string name, string entityName, float x, float vel, Action<T> set = null, params float[] metadata) where T : EntityController
-    {
-        T e = null;
-        Host.Build(() =>
-        {
-            GameObject go = Scenes.Obj(name, tag: "Entity");
-            go.transform.position = new Vector3(x, 0, 0);
-            Scenes.Add<SpriteRenderer>(go);
-            Scenes.Add<Animator>(go);
-            Scenes.Add<Rigidbody2D>(go, r => r.gravityScale = 0f);
-            Scenes.Add<BoxCollider2D>(go);
-            Scenes.Add<ThemeApplier>(go);
-            e = Scenes.Add<T>(go, c => { c.entityName = entityName; c.vel = vel; c.metadata = metadata; c.alwaysLoaded = true; c.groundMask = 1 << 6; set?.Invoke(c); });
-        });
-        Host.Step();
-        return e;
-    }
+    static T Make<T>(string name, string entityName, float x, float vel, Action<T> set = null, params float[] metadata) where T : EntityController =>
+        Game.Entity(name, entityName, x, vel, set, metadata);
 
     [Fact]
     public void AFireSnakeLeapsAndItsTailFollowsAndDiesWithIt()

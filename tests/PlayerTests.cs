@@ -4,11 +4,7 @@ using Xunit;
 
 public class PlayerTests
 {
-    static PlayerBehavior Player()
-    {
-        Game.Load(Scenes.LevelScene);
-        return Game.Get<PlayerBehavior>("Player");
-    }
+    static PlayerBehavior Player() => Game.Level();
 
     [Fact]
     public void TakeDamageSpendsStarPowerMountAndPowerInTurnThenKills()
