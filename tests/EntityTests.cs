@@ -365,6 +365,14 @@ public class EntityTests
         Host.Contact(hammer, player.gameObject, Host.Phase.Enter);
         Assert.Equal(1, player.powerup);
 
+        EntityController stray = UnityEngine.Object.Instantiate(fire).GetComponent<EntityController>();
+        stray.alwaysLoaded = false;
+        GameObject loader = Scenes.Obj("Loader", tag: "EntityLoader");
+        Scenes.Add<BoxCollider2D>(loader, c => c.isTrigger = true);
+        Host.Step(() => Host.Contact(stray.gameObject, loader, Host.Phase.Exit));
+        Host.Step();
+        Assert.True(stray == null);
+
         GameManager.gamemode = "infinity";
         EntityController bonus = Enemy("Goomba", 9, e => e.gameObject.AddComponent<SpawnBonusParticle>().bonusParticle = Host.Prefab(Scenes.Display("Bonus", null, "").gameObject));
         float timer = GameManager.timer;

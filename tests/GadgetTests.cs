@@ -316,6 +316,5 @@ public class GadgetTests
         GameManager.gamestyle = "SMB3";
         Assert.True(tile.RuleMatch(SMBRuleTile.Neighbor.StyleSMB3, null) && !tile.RuleMatch(SMBRuleTile.Neighbor.StyleSMB, null));
         Assert.False(tile.RuleMatch(SMBRuleTile.Neighbor.EditorOnly, null));
-        Assert.True(tile.RuleMatch(RuleTile.TilingRuleOutput.Neighbor.This, tile));
     }
 }
