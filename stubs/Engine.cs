@@ -14,7 +14,7 @@ namespace UnityEngine
     {
         internal static readonly List<GameObject> objects = new List<GameObject>();
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
-        static readonly List<(MonoBehaviour owner, string method, float at, float repeat)> invokes = new List<(MonoBehaviour, string, float, float)>();
+        static readonly List<(MonoBehaviour owner, string method, float at)> invokes = new List<(MonoBehaviour, string, float)>();
         static readonly List<(Object obj, float at)> destroys = new List<(Object, float)>();
         internal static int building;
         internal static int frame;
@@ -37,13 +37,12 @@ namespace UnityEngine
 
         internal static void Register(GameObject g) => objects.Add(g);
 
-        internal static IEnumerable<GameObject> SceneObjects(bool includeInactive) =>
-            objects.Where(g => g.InScene && (includeInactive || g.activeInHierarchy)).ToList();
+        internal static IEnumerable<GameObject> SceneObjects() => objects.Where(g => g.InScene && g.activeInHierarchy).ToList();
 
-        internal static IEnumerable<T> FindAll<T>(bool includeInactive) where T : Object
+        internal static IEnumerable<T> FindAll<T>() where T : Object
         {
-            if (typeof(T) == typeof(GameObject)) return SceneObjects(includeInactive).Cast<T>();
-            return SceneObjects(includeInactive).SelectMany(g => g.components.Where(c => !c.destroyed).OfType<T>()).ToList();
+            if (typeof(T) == typeof(GameObject)) return SceneObjects().Cast<T>();
+            return SceneObjects().SelectMany(g => g.components.Where(c => !c.destroyed).OfType<T>()).ToList();
         }
 
         static IEnumerable<MonoBehaviour> Behaviours(bool onlyActive) =>
@@ -282,12 +281,7 @@ namespace UnityEngine
             coroutines.Remove(c);
         }
 
-        internal static void Invoke(MonoBehaviour owner, string method, float delay, float repeat) =>
-            invokes.Add((owner, method, Time.time + delay, repeat));
-        internal static void CancelInvoke(MonoBehaviour owner, string method) =>
-            invokes.RemoveAll(i => i.owner == (object)owner && (method == null || i.method == method));
-        internal static bool IsInvoking(MonoBehaviour owner, string method) =>
-            invokes.Any(i => i.owner == (object)owner && i.method == method);
+        internal static void Invoke(MonoBehaviour owner, string method, float delay) => invokes.Add((owner, method, Time.time + delay));
 
         static void RunInvokes()
         {
@@ -296,8 +290,7 @@ namespace UnityEngine
                 if (i.at > Time.time || !invokes.Contains(i)) continue;
                 invokes.Remove(i);
                 if (i.owner.destroyed) continue;
-                if (i.repeat >= 0) invokes.Add((i.owner, i.method, i.at + Math.Max(i.repeat, 0.0001f), i.repeat));
-                if (i.owner.go.activeInHierarchy || i.repeat < 0) Call(i.owner, i.method);
+                Call(i.owner, i.method);
             }
         }
 
@@ -342,7 +335,7 @@ namespace UnityEngine
                 if (b.isActiveAndEnabled) Message(b, "OnDisable");
                 Message(b, "OnDestroy");
             }
-            if (c is MonoBehaviour m) { StopCoroutine(m, null, null); CancelInvoke(m, null); }
+            if (c is MonoBehaviour m) { StopCoroutine(m, null, null); invokes.RemoveAll(i => i.owner == (object)m); }
             c.destroyed = true;
             c.go.components.Remove(c);
         }
@@ -391,8 +384,7 @@ namespace UnityEngine
             var g = new GameObject(source.name) { tag = source.tag, layer = source.layer, active = source.active };
             if (source.transform is RectTransform rt)
             {
-                var copy = (RectTransform)g.AddComponent(typeof(RectTransform));
-                copy.sizeDelta = rt.sizeDelta; copy.pivot = rt.pivot; copy.anchorMin = rt.anchorMin; copy.anchorMax = rt.anchorMax;
+                ((RectTransform)g.AddComponent(typeof(RectTransform))).pivot = rt.pivot;
             }
             g.transform.localPosition = source.transform.localPosition;
             g.transform.localRotation = source.transform.localRotation;

@@ -62,11 +62,7 @@ namespace StandIn
         }
         public static void Axis(string name, float value) => Input.axes[name] = value;
         public static void Mouse(Vector3 position) => Input.mousePosition = position;
-        public static void Touches(int count)
-        {
-            Input.touches.Clear();
-            for (int i = 0; i < count; i++) Input.touches.Add(new Touch());
-        }
+        public static void Touches(int count) => Input.touches = count;
 
         public enum Phase { Enter, Stay, Exit }
 
@@ -93,18 +89,7 @@ namespace StandIn
             string message = (trigger ? "OnTrigger" : "OnCollision") + phase + "2D";
             object arg;
             if (trigger) arg = theirs ?? other.AddComponent<BoxCollider2D>();
-            else
-            {
-                Vector2 d = self.transform.position - other.transform.position;
-                Vector2 normal = Mathf.Abs(d.x) > Mathf.Abs(d.y) ? new Vector2(Mathf.Sign(d.x), 0) : new Vector2(0, Mathf.Sign(d.y));
-                Rigidbody2D ra = self.GetComponent<Rigidbody2D>(), rb = other.GetComponent<Rigidbody2D>();
-                arg = new Collision2D
-                {
-                    gameObject = other, collider = theirs, otherCollider = own,
-                    relativeVelocity = (rb == null ? Vector2.zero : rb.velocity) - (ra == null ? Vector2.zero : ra.velocity),
-                    contacts = new[] { new ContactPoint2D { point = (self.transform.position + other.transform.position) / 2f, normal = normal } }
-                };
-            }
+            else arg = new Collision2D { gameObject = other, collider = theirs, otherCollider = own };
             foreach (MonoBehaviour m in self.GetComponents<MonoBehaviour>())
                 if (!m.destroyed && m.enabled && Engine.Method(m.GetType(), message) != null) Engine.Call(m, message, arg);
         }

@@ -12,8 +12,6 @@ namespace UnityEngine
     [Flags]
     public enum RigidbodyConstraints2D { None = 0, FreezePositionX = 1, FreezePositionY = 2, FreezeRotation = 4, FreezePosition = 3, FreezeAll = 7 }
     public enum ForceMode2D { Force, Impulse }
-    public enum CollisionDetectionMode2D { Discrete, Continuous }
-    public enum RigidbodyInterpolation2D { None, Interpolate, Extrapolate }
 
     public class Rigidbody2D : Component
     {
@@ -21,20 +19,11 @@ namespace UnityEngine
         public float angularVelocity;
         public float gravityScale = 1f;
         public float mass = 1f;
-        public float drag, angularDrag;
         public RigidbodyConstraints2D constraints;
         public RigidbodyType2D bodyType = RigidbodyType2D.Dynamic;
         public bool simulated = true;
-        public bool freezeRotation;
-        public bool isKinematic { get => bodyType == RigidbodyType2D.Kinematic; set => bodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; }
-        public Vector2 position { get => transform.position; set => transform.position = new Vector3(value.x, value.y, transform.position.z); }
-        public float rotation { get => transform.eulerAngles.z; set => transform.rotation = Quaternion.Euler(0, 0, value); }
-        public void MovePosition(Vector2 p) => position = p;
-        public void AddForce(Vector2 force) => AddForce(force, ForceMode2D.Force);
         public void AddForce(Vector2 force, ForceMode2D mode) =>
             velocity += mode == ForceMode2D.Impulse ? force / mass : force / mass * Time.fixedDeltaTime;
-        public void Sleep() { }
-        public void WakeUp() { }
 
         internal void Simulate(float dt)
         {
@@ -63,14 +52,12 @@ namespace UnityEngine
         public bool isTrigger;
         public bool usedByEffector;
         public Vector2 offset;
-        public Rigidbody2D attachedRigidbody => GetComponentInParent<Rigidbody2D>();
         public virtual Bounds bounds => new Bounds(transform.TransformPoint(offset), Vector3.zero);
-        public bool OverlapPoint(Vector2 point) => bounds.Contains(point);
     }
 
     public class BoxCollider2D : Collider2D
     {
-        public Vector2 size = Vector2.one;
+        public Vector2 size = new Vector2(1, 1);
         public float edgeRadius;
         public override Bounds bounds
         {
@@ -82,45 +69,23 @@ namespace UnityEngine
         }
     }
     public class CircleCollider2D : Collider2D { public float radius = 0.5f; }
-    public enum CapsuleDirection2D { Vertical, Horizontal }
-    public class CapsuleCollider2D : Collider2D
-    {
-        public Vector2 size = Vector2.one;
-        public CapsuleDirection2D direction;
-    }
-    public class PolygonCollider2D : Collider2D { public Vector2[] points = new Vector2[0]; }
-    public class EdgeCollider2D : Collider2D { public Vector2[] points = new Vector2[0]; }
-    public class CompositeCollider2D : Collider2D { }
-    public class TilemapCollider2D : Collider2D { }
+    public class CapsuleCollider2D : Collider2D { public Vector2 size; }
+    public class PolygonCollider2D : Collider2D { }
     public class Joint2D : Behaviour { }
     public class HingeJoint2D : Joint2D { }
     public class PlatformEffector2D : Behaviour { }
-
-    public struct ContactPoint2D
-    {
-        public Vector2 point, normal;
-    }
 
     public class Collision2D
     {
         public Collider2D collider { get; internal set; }
         public Collider2D otherCollider { get; internal set; }
         public GameObject gameObject { get; internal set; }
-        public Transform transform => gameObject.transform;
-        public Rigidbody2D rigidbody => gameObject.GetComponent<Rigidbody2D>();
-        public Vector2 relativeVelocity { get; internal set; }
-        public ContactPoint2D[] contacts { get; internal set; } = new ContactPoint2D[0];
-        public int contactCount => contacts.Length;
-        public ContactPoint2D GetContact(int index) => contacts[index];
     }
 
     public struct RaycastHit2D
     {
         public Collider2D collider;
-        public Vector2 point, normal;
         public float distance;
-        public Transform transform => collider?.transform;
-        public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
     }
 
     public static class Physics2D
@@ -130,12 +95,12 @@ namespace UnityEngine
 
         internal static void Simulate(float dt)
         {
-            foreach (Rigidbody2D rb in Engine.FindAll<Rigidbody2D>(false).ToList())
+            foreach (Rigidbody2D rb in Engine.FindAll<Rigidbody2D>().ToList())
                 if (!rb.destroyed) rb.Simulate(dt);
         }
 
         static IEnumerable<BoxCollider2D> Boxes(int layerMask) =>
-            Engine.FindAll<BoxCollider2D>(false).Where(b => b.enabled && (layerMask & 1 << b.gameObject.layer) != 0);
+            Engine.FindAll<BoxCollider2D>().Where(b => b.enabled && (layerMask & 1 << b.gameObject.layer) != 0);
 
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction) => Raycast(origin, direction, Mathf.Infinity, DefaultRaycastLayers);
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance) => Raycast(origin, direction, distance, DefaultRaycastLayers);
@@ -157,7 +122,7 @@ namespace UnityEngine
                 float tMin = 0f, tMax = float.IsInfinity(distance) ? float.MaxValue : distance;
                 if (!Slab(origin.x, d.x, min.x, max.x, ref tMin, ref tMax) || !Slab(origin.y, d.y, min.y, max.y, ref tMin, ref tMax)) continue;
                 if (tMin < best.distance)
-                    best = new RaycastHit2D { collider = box, distance = tMin, point = origin + d * tMin, normal = -d };
+                    best = new RaycastHit2D { collider = box, distance = tMin };
             }
             return best.collider == null ? default : best;
         }
@@ -171,8 +136,5 @@ namespace UnityEngine
             tMax = Math.Min(tMax, t2);
             return tMin <= tMax;
         }
-
-        public static Collider2D OverlapPoint(Vector2 point, int layerMask = DefaultRaycastLayers) =>
-            Boxes(layerMask).FirstOrDefault(b => b.bounds.Contains(point));
     }
 }

@@ -16,10 +16,8 @@ namespace UnityEngine
         public static float fixedTime { get; internal set; }
         public static float timeSinceLevelLoad { get; internal set; }
         public static float realtimeSinceStartup { get; internal set; }
-        public static float unscaledTime => realtimeSinceStartup;
         public static float fixedDeltaTime = 0.02f;
         public static float timeScale = 1f;
-        public static int frameCount => Engine.frame;
     }
 
     public enum LogType { Error, Assert, Warning, Log, Exception }
@@ -37,17 +35,12 @@ namespace UnityEngine
         public static void LogWarning(object message) => Write(message, LogType.Warning);
         public static void LogError(object message) => Write(message, LogType.Error);
         public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
     }
-
-    public enum RuntimePlatform { WindowsPlayer, OSXPlayer, LinuxPlayer, WebGLPlayer, Android, IPhonePlayer }
 
     public static class Application
     {
         public static bool isPlaying = true;
         public static bool quitRequested { get; private set; }
-        public static RuntimePlatform platform = RuntimePlatform.LinuxPlayer;
-        public static int targetFrameRate = -1;
         public static void Quit() => quitRequested = true;
     }
 
@@ -85,12 +78,10 @@ namespace UnityEngine
             Values[key] = value;
             Save();
         }
-        public static void Save() =>
+        static void Save() =>
             File.WriteAllLines(Path, Values.Select(p => Uri.EscapeDataString(p.Key) + "\t" + Uri.EscapeDataString(p.Value)));
 
-        public static bool HasKey(string key) => Values.ContainsKey(key);
         public static void DeleteKey(string key) { if (Values.Remove(key)) Save(); }
-        public static void DeleteAll() { Values.Clear(); Save(); }
         public static void SetInt(string key, int value) => Set(key, "i" + value);
         public static void SetFloat(string key, float value) => Set(key, "f" + value.ToString("R", System.Globalization.CultureInfo.InvariantCulture));
         public static void SetString(string key, string value) => Set(key, "s" + value);
@@ -102,13 +93,6 @@ namespace UnityEngine
             Values.TryGetValue(key, out string v) && v[0] == 's' ? v.Substring(1) : defaultValue;
     }
 
-    public enum KeyCode { None = 0 }
-
-    public struct Touch
-    {
-        public Vector2 position;
-    }
-
     // What is held is set by the host; "down" and "up" last one frame. The Input Manager's virtual
     // buttons and axes are the project's settings and live here.
     public static class Input
@@ -116,14 +100,14 @@ namespace UnityEngine
         internal static readonly HashSet<string> held = new HashSet<string>(), down = new HashSet<string>(), up = new HashSet<string>();
         static readonly HashSet<string> nextDown = new HashSet<string>(), nextUp = new HashSet<string>();
         internal static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
-        internal static readonly List<Touch> touches = new List<Touch>();
+        internal static int touches;
         static readonly Dictionary<string, string> buttons = new Dictionary<string, string>
         {
-            ["Start Game"] = "space", ["Cancel"] = "escape", ["Submit"] = "return", ["Jump"] = "space"
+            ["Start Game"] = "space", ["Cancel"] = "escape"
         };
         static readonly Dictionary<string, (string neg, string pos)> keyAxes = new Dictionary<string, (string, string)>
         {
-            ["Vertical"] = ("down", "up"), ["Horizontal"] = ("left", "right")
+            ["Vertical"] = ("down", "up")
         };
         internal static readonly HashSet<string> keyNames = new HashSet<string>(
             "abcdefghijklmnopqrstuvwxyz0123456789".Select(c => c.ToString())
@@ -136,9 +120,7 @@ namespace UnityEngine
                 "[+]", "[-]", "[*]", "[/]", "[.]", "numlock" }));
 
         public static Vector3 mousePosition;
-        public static int touchCount => touches.Count;
-        public static Touch GetTouch(int index) => touches[index];
-        public static bool anyKey => held.Count > 0;
+        public static int touchCount => touches;
         public static bool anyKeyDown => down.Count > 0;
 
         static string Check(string name)
@@ -154,9 +136,7 @@ namespace UnityEngine
         public static bool GetMouseButtonUp(int button) => up.Contains("mouse " + button);
 
         static string Button(string name) => buttons.TryGetValue(name, out string key) ? key : throw new ArgumentException("Input Button " + name + " is not setup.");
-        public static bool GetButton(string name) => held.Contains(Button(name));
         public static bool GetButtonDown(string name) => down.Contains(Button(name));
-        public static bool GetButtonUp(string name) => up.Contains(Button(name));
 
         public static float GetAxisRaw(string name)
         {
@@ -164,7 +144,6 @@ namespace UnityEngine
             if (name.StartsWith("Axis ")) return axes.TryGetValue(name, out float v) ? v : 0f;
             throw new ArgumentException("Input Axis " + name + " is not setup.");
         }
-        public static float GetAxis(string name) => GetAxisRaw(name);
 
         // A press or release set between frames is "down" or "up" through the next frame.
         internal static void Set(string key, bool pressed)
@@ -178,30 +157,12 @@ namespace UnityEngine
             down.UnionWith(nextDown); up.UnionWith(nextUp);
             nextDown.Clear(); nextUp.Clear();
         }
-        internal static void Reset() { held.Clear(); down.Clear(); up.Clear(); nextDown.Clear(); nextUp.Clear(); axes.Clear(); touches.Clear(); mousePosition = Vector3.zero; }
+        internal static void Reset() { held.Clear(); down.Clear(); up.Clear(); nextDown.Clear(); nextUp.Clear(); axes.Clear(); touches = 0; mousePosition = Vector3.zero; }
     }
 
     // ---------------- rendering and animation (data only) ----------------
-    public class Texture : Object { }
-    public class Texture2D : Texture { }
-    public class Sprite : Object
-    {
-        public Texture2D texture;
-        public Rect rect;
-        public static Sprite Create(string name) => new Sprite { name = name };
-    }
-    [Serializable]
-    public struct Rect
-    {
-        public float x, y, width, height;
-        public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
-    }
-    public class Shader : Object { }
-    public class Material : Object
-    {
-        public Color color = Color.white;
-        public Shader shader;
-    }
+    public class Sprite : Object { }
+    public class Material : Object { }
 
     public class Renderer : Component
     {
@@ -209,27 +170,15 @@ namespace UnityEngine
         public Material material;
         public int sortingOrder;
         public int sortingLayerID;
-        public string sortingLayerName = "Default";
     }
-    public enum SpriteDrawMode { Simple, Sliced, Tiled }
     public class SpriteRenderer : Renderer
     {
         public Sprite sprite;
         public Color color = Color.white;
         public bool flipX, flipY;
-        public Vector2 size = Vector2.one;
-        public SpriteDrawMode drawMode;
-    }
-    public class LineRenderer : Renderer { }
-    public class ParticleSystem : Component
-    {
-        public bool isPlaying { get; private set; }
-        public void Play() => isPlaying = true;
-        public void Stop() => isPlaying = false;
     }
 
     public class RuntimeAnimatorController : Object { }
-    public class AnimatorOverrideController : RuntimeAnimatorController { }
 
     // Keeps its parameters so that they can be read back; a set trigger stays set until reset.
     public class Animator : Behaviour
@@ -242,7 +191,6 @@ namespace UnityEngine
         public void SetInteger(string name, int value) => parameters[name] = value;
         public void SetFloat(string name, float value) => parameters[name] = value;
         public void SetTrigger(string name) => triggers.Add(name);
-        public void ResetTrigger(string name) => triggers.Remove(name);
         public bool GetBool(string name) => parameters.TryGetValue(name, out object v) && v is bool b && b;
         public int GetInteger(string name) => parameters.TryGetValue(name, out object v) && v is int i ? i : 0;
         public float GetFloat(string name) => parameters.TryGetValue(name, out object v) && v is float f ? f : 0f;
@@ -251,14 +199,10 @@ namespace UnityEngine
         public string GetStateName() => parameters.TryGetValue("@state", out object v) ? (string)v : null;
     }
 
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
     public class Camera : Behaviour
     {
         public static Camera main => GameObject.FindGameObjectsWithTag("MainCamera").Select(g => g.GetComponent<Camera>()).FirstOrDefault(c => c != null);
         public float orthographicSize = 5f;
-        public bool orthographic = true;
-        public Color backgroundColor;
-        public float aspect = 16f / 9f;
         public int pixelWidth = 1600, pixelHeight = 900;
 
         // Screen pixels (0,0 at the lower left) to the world, for an orthographic camera.
@@ -268,17 +212,6 @@ namespace UnityEngine
             Vector3 c = transform.position;
             return new Vector3(c.x + (p.x - pixelWidth / 2f) * unitsPerPixel, c.y + (p.y - pixelHeight / 2f) * unitsPerPixel, p.z);
         }
-        public Vector3 WorldToScreenPoint(Vector3 w)
-        {
-            float pixelsPerUnit = pixelHeight / (orthographicSize * 2f);
-            Vector3 c = transform.position;
-            return new Vector3((w.x - c.x) * pixelsPerUnit + pixelWidth / 2f, (w.y - c.y) * pixelsPerUnit + pixelHeight / 2f, w.z);
-        }
-    }
-
-    public static class Screen
-    {
-        public static int width = 1600, height = 900;
     }
 
     // ---------------- audio (no device) ----------------
@@ -293,7 +226,6 @@ namespace UnityEngine
         public float volume = 1f;
         public float pitch = 1f;
         public bool loop;
-        public bool playOnAwake;
         [NonSerialized] bool playing;
         [NonSerialized] float startedAt, pausedAfter = -1f;
         float elapsed => pausedAfter >= 0 ? pausedAfter : Time.realtimeSinceStartup - startedAt;
@@ -303,6 +235,5 @@ namespace UnityEngine
         public void Stop() { playing = false; pausedAfter = -1f; }
         public void Pause() { if (isPlaying) pausedAfter = elapsed; }
         public void UnPause() { if (playing && pausedAfter >= 0) { startedAt = Time.realtimeSinceStartup - pausedAfter; pausedAfter = -1f; } }
-        public void PlayOneShot(AudioClip c) { }
     }
 }

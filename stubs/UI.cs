@@ -6,29 +6,12 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.EventSystems;
 
-namespace UnityEngine.Events
-{
-    [Serializable]
-    public class UnityEvent
-    {
-        [NonSerialized] readonly List<Action> listeners = new List<Action>();
-        public void AddListener(Action a) => listeners.Add(a);
-        public void RemoveAllListeners() => listeners.Clear();
-        public void Invoke() { foreach (Action a in listeners.ToList()) a(); }
-    }
-}
-
 namespace UnityEngine.EventSystems
 {
-    public class BaseEventData { }
-    public class PointerEventData : BaseEventData
+    public class PointerEventData
     {
         public Vector2 position;
-        public Vector2 pressPosition;
     }
-    public interface IPointerDownHandler { void OnPointerDown(PointerEventData eventData); }
-    public interface IPointerUpHandler { void OnPointerUp(PointerEventData eventData); }
-    public interface IDragHandler { void OnDrag(PointerEventData eventData); }
     public class UIBehaviour : MonoBehaviour
     {
         protected virtual void Awake() { }
@@ -46,49 +29,31 @@ namespace UnityEngine.UI
         public Material material;
         public RectTransform rectTransform => GetComponent<RectTransform>();
     }
-    public class MaskableGraphic : Graphic { }
-    public class Image : MaskableGraphic
+    public class Image : Graphic { public Sprite sprite; }
+    public class Text : Graphic { public string text = ""; }
+    public class Selectable : UIBehaviour
     {
-        public Sprite sprite;
-        public float fillAmount = 1f;
-        public bool preserveAspect;
-    }
-    public class RawImage : MaskableGraphic { }
-    public class Text : MaskableGraphic
-    {
-        public string text = "";
-        public int fontSize = 14;
-    }
-    public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler
-    {
-        public bool interactable = true;
         public virtual void OnPointerDown(PointerEventData eventData) { }
         public virtual void OnPointerUp(PointerEventData eventData) { }
-        public virtual void Select() { }
     }
-    public class Button : Selectable
-    {
-        public Events.UnityEvent onClick = new Events.UnityEvent();
-    }
+    public class Button : Selectable { }
     public class Slider : Selectable
     {
         public float minValue = 0f, maxValue = 1f;
         [SerializeField] float m_Value;
         public float value { get => m_Value; set => m_Value = Mathf.Clamp(value, minValue, maxValue); }
     }
-    public class Toggle : Selectable { public bool isOn; }
     public class InputField : Selectable
     {
         public string text = "";
         public bool readOnly;
-        public int characterLimit;
     }
 }
 
 namespace UnityEngine.Tilemaps
 {
     public class TileBase : ScriptableObject { }
-    public class Tile : TileBase { public Sprite sprite; public Color color = Color.white; }
+    public class Tile : TileBase { }
 
     public class Tilemap : Behaviour
     {
