@@ -27,11 +27,19 @@ public static class Scenes
         else if (name == LevelScene) BuildLevel();
     }
 
-    public static GameObject Obj(string name, Transform parent = null, string tag = "Untagged", int layer = 0, bool active = true)
+    public static GameObject Obj(string name, Transform parent = null, string tag = "Untagged", int layer = 0, bool active = true, Vector3 at = default)
     {
         var go = new GameObject(name) { tag = tag, layer = layer };
         go.transform.SetParent(parent, false);
+        go.transform.localPosition = at;
         go.SetActive(active);
+        return go;
+    }
+
+    // Components that need no settings.
+    static GameObject With(GameObject go, params Type[] parts)
+    {
+        foreach (Type t in parts) go.AddComponent(t);
         return go;
     }
 
@@ -91,9 +99,7 @@ public static class Scenes
     {
         GameObject go = Obj(name, parent, active: active);
         go.AddComponent<RectTransform>();
-        GameObject glyph = Obj("Glyph", go.transform);
-        glyph.AddComponent<RectTransform>();
-        Add<Image>(glyph);
+        GameObject glyph = With(Obj("Glyph", go.transform), typeof(RectTransform), typeof(Image));
         return Add<SpriteFontDisplay>(go, d => { d.baseSprite = glyph; d.text = text; });
     }
 
@@ -122,10 +128,8 @@ public static class Scenes
     public static EntityController Entity(GameObject go, string entityName, float vel, params float[] metadata) => Entity<EntityController>(go, entityName, vel, metadata);
     public static T Entity<T>(GameObject go, string entityName, float vel, params float[] metadata) where T : EntityController
     {
-        Add<SpriteRenderer>(go);
-        Add<Animator>(go);
+        With(go, typeof(SpriteRenderer), typeof(Animator), typeof(BoxCollider2D));
         Add<Rigidbody2D>(go, r => r.gravityScale = 0f);
-        Add<BoxCollider2D>(go);
         return Add<T>(go, e => { e.entityName = entityName; e.vel = vel; e.metadata = metadata; e.alwaysLoaded = true; e.groundMask = 1 << 6; });
     }
 
@@ -134,9 +138,7 @@ public static class Scenes
         Common(true);
         Add<LevelData>(Obj("LevelData"), d => { d.gamemode = "level"; d.world = "1"; d.timer = 300f; });
         Add<SubareaZone>(Obj("Zone", layer: 13), z => { z.global = true; z.theme = "Ground"; });
-        GameObject camera = Obj("Main Camera", tag: "MainCamera");
-        Add<Camera>(camera);
-        camera.transform.position = new Vector3(0, 0, -10);
+        With(Obj("Main Camera", tag: "MainCamera", at: new Vector3(0, 0, -10)), typeof(Camera));
 
         GameObject ui = Obj("UI");
         ui.AddComponent<RectTransform>();
@@ -155,48 +157,30 @@ public static class Scenes
         GameObject pauseScreen = Obj("PauseScreen", pause.transform, active: false);
         Add<MenuPanel>(Obj("Resume", pauseScreen.transform));
         Add<PauseMenu>(pause, p => p.pauseMenu = pauseScreen);
-        GameObject items = Obj("ItemMenu");
-        Add<Animator>(items);
-        Add<PowerupStorageMenu>(items);
+        With(Obj("ItemMenu"), typeof(Animator), typeof(PowerupStorageMenu));
 
         GameObject mushroom = Prefab("Mushroom", m => Entity(m, "Powerup", 2f, 1f));
         GameObject[] powerups = Enumerable.Range(0, 10).Select(i => i == 1 ? mushroom : Prefab("Powerup" + i, m => Entity(m, "Powerup", 2f, i))).ToArray();
 
-        GameObject player = Obj("Player", tag: "Player");
-        Add<SpriteRenderer>(player);
-        Add<Animator>(player);
+        GameObject player = With(Obj("Player", tag: "Player"), typeof(SpriteRenderer), typeof(Animator), typeof(BoxCollider2D), typeof(PlayerController));
         // Standing on the ground: the stand-in has no collisions, so the body stays at its height.
         Add<Rigidbody2D>(player, r => { r.gravityScale = 0f; r.constraints = RigidbodyConstraints2D.FreezePositionY | RigidbodyConstraints2D.FreezeRotation; });
-        Add<BoxCollider2D>(player);
-        Add<PlayerController>(player);
         Add<PlayerPrefabs>(player, p =>
         {
             p.powerups = powerups;
-            p.hitCloud = Prefab("HitCloud", h => Add<SpriteRenderer>(h));
-            p.yoshiStomp = Prefab("YoshiStomp", h => Add<SpriteRenderer>(h));
+            p.hitCloud = Prefab("HitCloud", h => With(h, typeof(SpriteRenderer)));
+            p.yoshiStomp = Prefab("YoshiStomp", h => With(h, typeof(SpriteRenderer)));
         });
         Add<PlayerBehavior>(player);
 
-        GameObject coin = Obj("Coin");
-        coin.transform.position = new Vector3(2, 0, 0);
-        Add<SpriteRenderer>(coin);
-        Add<BoxCollider2D>(coin);
+        GameObject coin = With(Obj("Coin", at: new Vector3(2, 0, 0)), typeof(SpriteRenderer), typeof(BoxCollider2D));
         Add<CollectableController>(coin, c => c.collectableName = "Coin");
 
-        GameObject brick = Obj("Brick", tag: "Block", layer: 6);
-        brick.transform.position = new Vector3(0, 2, 0);
-        Add<SpriteRenderer>(brick);
-        Add<Animator>(brick);
-        Add<BoxCollider2D>(brick);
-        GameObject brickItem = Obj("BrickItem", brick.transform, active: false);
-        Add<SpriteRenderer>(brickItem);
+        GameObject brick = With(Obj("Brick", tag: "Block", layer: 6, at: new Vector3(0, 2, 0)), typeof(SpriteRenderer), typeof(Animator), typeof(BoxCollider2D));
+        GameObject brickItem = With(Obj("BrickItem", brick.transform, active: false), typeof(SpriteRenderer));
         Add<BlockController>(brick, b => { b.blockName = "Brick"; b.item = mushroom; b.child = brickItem; b.breakable = true; });
 
-        GameObject goomba = Obj("Goomba", tag: "Entity");
-        goomba.transform.position = new Vector3(4, 0, 0);
-        Entity(goomba, "Goomba", -1f);
-        GameObject below = Obj("GoombaBelow", tag: "Entity");
-        below.transform.position = new Vector3(0, -1, 0);
-        Entity(below, "Goomba", -1f);
+        Entity(Obj("Goomba", tag: "Entity", at: new Vector3(4, 0, 0)), "Goomba", -1f);
+        Entity(Obj("GoombaBelow", tag: "Entity", at: new Vector3(0, -1, 0)), "Goomba", -1f);
     }
 }
