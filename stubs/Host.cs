@@ -88,10 +88,11 @@ namespace StandIn
             if (self.destroyed || other.destroyed || !self.activeInHierarchy) return;
             string message = (trigger ? "OnTrigger" : "OnCollision") + phase + "2D";
             object arg;
-            if (trigger) arg = theirs ?? other.AddComponent<BoxCollider2D>();
+            if (trigger) arg = theirs ?? throw new ArgumentException(other.name + " has no collider to meet a trigger with");
             else arg = new Collision2D { gameObject = other, collider = theirs, otherCollider = own };
+            // As in Unity, disabled behaviours get contact messages too.
             foreach (MonoBehaviour m in self.GetComponents<MonoBehaviour>())
-                if (!m.destroyed && m.enabled && Engine.Method(m.GetType(), message) != null) Engine.Call(m, message, arg);
+                if (!m.destroyed && Engine.Method(m.GetType(), message) != null) Engine.Call(m, message, arg);
         }
     }
 }

@@ -296,6 +296,7 @@ public class BossTests
             {
                 GameObject b = Scenes.Obj(name);
                 Scenes.Add<Rigidbody2D>(b, r => r.gravityScale = 0f);
+                Scenes.Add<BoxCollider2D>(b);
                 return Scenes.Add<MinigameBalloon>(b, m => { m.type = type; m.breakParticleObject = Host.Prefab(Scenes.Obj("Pieces")); m.breakParticles = new List<ThemeApplier> { prize.GetComponent<ThemeApplier>() }; });
             }
             powerBalloon = Balloon("Fire", 2);

@@ -19,6 +19,7 @@ public class GadgetTests
             GameObject go = Scenes.Obj("Cloud");
             go.transform.position = new Vector3(x, 3, 0);
             Scenes.Add<SpriteRenderer>(go);
+            Scenes.Add<BoxCollider2D>(go);
             Scenes.Add<ThemeApplier>(go);
             cloud = Scenes.Add<Cloud>(go, c =>
             {

@@ -117,6 +117,7 @@ public class GroupTests
         GameObject egg = Host.Prefab(Scenes.Obj("Egg"));
         Scenes.Entity(egg, "YoshiEgg", 0f);
         GameObject berryObject = Scenes.Obj("Berry");
+        Scenes.Add<CircleCollider2D>(berryObject);
         Scenes.Add<Berry>(berryObject, b => { b.particle = Host.Prefab(Scenes.Obj("Juice")); b.egg = egg; b.powerups = new[] { 2 }; });
 
         YoshiTongue Tongue()
