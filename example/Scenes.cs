@@ -91,6 +91,7 @@ public static class Scenes
             l.highestLevelID = 2;
             l.bonusLevelInfo = new[] { new LevelManager.BonusLevel { world = "1", unlocked = false, type = ToadHouseController.Type.Mushroom } };
         });
+        // Every scene holds a GameManager: AudioManager reads its players each frame.
         Add<GameManager>(Obj("GameManager"));
     }
 
