@@ -183,7 +183,6 @@ namespace UnityEngine
                 fixedAccumulator -= Time.fixedDeltaTime;
                 float frameDelta = Time.deltaTime;
                 Time.deltaTime = Time.fixedDeltaTime;
-                Time.fixedTime += Time.fixedDeltaTime;
                 Broadcast("FixedUpdate");
                 Physics2D.Simulate(Time.fixedDeltaTime);
                 RunCoroutines(c => c.waitingOn is WaitForFixedUpdate);

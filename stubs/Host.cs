@@ -18,7 +18,7 @@ namespace StandIn
             PlayerPrefs.Reload();
             SceneManager.Reset(scene);
             Time.timeScale = 1f;
-            Time.time = Time.fixedTime = Time.timeSinceLevelLoad = 0f;
+            Time.time = Time.timeSinceLevelLoad = 0f;
             Time.deltaTime = Time.unscaledDeltaTime = 0f;
         }
 

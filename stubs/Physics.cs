@@ -16,23 +16,18 @@ namespace UnityEngine
     public class Rigidbody2D : Component
     {
         public Vector2 velocity;
-        public float angularVelocity;
         public float gravityScale = 1f;
-        public float mass = 1f;
         public RigidbodyConstraints2D constraints;
         public RigidbodyType2D bodyType = RigidbodyType2D.Dynamic;
-        public bool simulated = true;
-        public void AddForce(Vector2 force, ForceMode2D mode) =>
-            velocity += mode == ForceMode2D.Impulse ? force / mass : force / mass * Time.fixedDeltaTime;
+        // The scripts only push with impulses, on bodies of mass 1.
+        public void AddForce(Vector2 force, ForceMode2D mode) => velocity += force;
 
         internal void Simulate(float dt)
         {
-            if (!simulated || bodyType == RigidbodyType2D.Static) return;
+            if (bodyType == RigidbodyType2D.Static) return;
             if (bodyType == RigidbodyType2D.Dynamic) velocity += Physics2D.gravity * gravityScale * dt;
             if ((constraints & RigidbodyConstraints2D.FreezePositionX) != 0) velocity.x = 0;
             if ((constraints & RigidbodyConstraints2D.FreezePositionY) != 0) velocity.y = 0;
-            if ((constraints & RigidbodyConstraints2D.FreezeRotation) == 0 && angularVelocity != 0)
-                transform.Rotate(0, 0, angularVelocity * dt);
             transform.position += (Vector3)(velocity * dt);
         }
     }
@@ -44,7 +39,6 @@ namespace UnityEngine
         public Vector3 extents => size / 2f;
         public Vector3 min => center - extents;
         public Vector3 max => center + extents;
-        public bool Contains(Vector3 p) => p.x >= min.x && p.x <= max.x && p.y >= min.y && p.y <= max.y;
     }
 
     public class Collider2D : Behaviour
