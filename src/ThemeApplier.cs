@@ -22,7 +22,7 @@ public class ThemeApplier : MonoBehaviour
     {
         thisZone = zone;
         // With no set for this style and theme the object keeps the art it has.
-        Spriteset s = GetSpriteset(zone != null ? zone.theme : "Ground");
+        Spriteset s = GetSpriteset(Theme(zone));
         if (s == null)
             return;
         SpriteRenderer spriteRenderer = GetComponent<SpriteRenderer>();
@@ -49,6 +49,12 @@ public class ThemeApplier : MonoBehaviour
         return null;
     }
 
+    // With no zone the "Ground" theme applies.
+    static string Theme(SubareaZone zone)
+    {
+        return zone != null ? zone.theme : "Ground";
+    }
+
     SubareaZone CurrentZone()
     {
         return thisZone != null ? thisZone : FindObjectOfType<SubareaZone>();
@@ -61,7 +67,7 @@ public class ThemeApplier : MonoBehaviour
 
     public Sprite GetThemeSprite(SubareaZone zone)
     {
-        return GetThemeSprite(zone != null ? zone.theme : "Ground");
+        return GetThemeSprite(Theme(zone));
     }
 
     public Sprite GetThemeSprite(string theme)
@@ -77,7 +83,7 @@ public class ThemeApplier : MonoBehaviour
 
     public RuntimeAnimatorController GetThemeAnimation(SubareaZone zone)
     {
-        return GetThemeAnimation(zone != null ? zone.theme : "Ground");
+        return GetThemeAnimation(Theme(zone));
     }
 
     public RuntimeAnimatorController GetThemeAnimation(string theme)
