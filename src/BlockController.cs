@@ -78,10 +78,15 @@ public class BlockController : MonoBehaviour
     /// blocks every switch of that state for its cooldown.
     /// </summary>
     static List<float> twoStateCooldown = new List<float>();
+    static int twoStateCooldownFrame = -1;
     void Update()
     {
-        for (int i = 0; i < twoStateCooldown.Count; i++){
-            twoStateCooldown[i] -= Time.deltaTime;
+        // The shared cooldown counts down once a frame, however many blocks there are.
+        if (twoStateCooldownFrame != Time.frameCount){
+            twoStateCooldownFrame = Time.frameCount;
+            for (int i = 0; i < twoStateCooldown.Count; i++){
+                twoStateCooldown[i] -= Time.deltaTime;
+            }
         }
         triggerCooldown -= Time.deltaTime;
         //Bumping

@@ -47,6 +47,9 @@ public class SaveManager : MonoBehaviour
         PlayerBehaviorWorldMap.spawnPos = Vector3.forward;
         GameManager.startingPowerup = new int[2];
         PopupMessage.showedTemplePopup = false;
+        if (LevelManager.bonusLevels != null)
+            foreach (LevelManager.BonusLevel b in LevelManager.bonusLevels)
+                b.unlocked = false;
         if (PlayerPrefs.GetInt("SaveFile" + file + "/exists", 0) == 1)
         {
             string saveVersion = PlayerPrefs.GetString("SaveFile" + file + "/version", "v0.2.1");
@@ -123,8 +126,8 @@ public class SaveManager : MonoBehaviour
             LevelManager.currentWorldMap = PlayerPrefs.GetString("SaveFile" + file + "/map", "World 1 Map");
             PlayerBehaviorWorldMap.spawnPos = new Vector3(PlayerPrefs.GetFloat("SaveFile" + file + "/mapX"), PlayerPrefs.GetFloat("SaveFile" + file + "/mapY"), PlayerPrefs.GetFloat("SaveFile" + file + "/mapZ"));
 
-            // A missing key yields "l", which locks only the first bonus level before the loop
-            // stops.
+            // A missing key yields "l": the loop stops after the first bonus level, and every
+            // bonus level stays locked as set above.
             string bonusLevelString = PlayerPrefs.GetString("SaveFile" + file + "/bonusLevelStatuses", "l");
             for (int l = 0; l < LevelManager.bonusLevels.Length; l++)
             {
@@ -143,7 +146,7 @@ public class SaveManager : MonoBehaviour
                     else if (bonusLevelString.Substring(l, 1) == "r")
                         level.type = ToadHouseController.Type.Mini;
                 }
-                // Stops when the string runs out, leaving later bonus levels as they were.
+                // Stops when the string runs out, leaving later bonus levels locked.
                 if (l + 1 >= bonusLevelString.Length)
                     break;
             }

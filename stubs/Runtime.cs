@@ -15,6 +15,7 @@ namespace UnityEngine
         public static float time { get; internal set; }
         public static float timeSinceLevelLoad { get; internal set; }
         public static float realtimeSinceStartup { get; internal set; }
+        public static int frameCount => Engine.frame;
         public static float fixedDeltaTime = 0.02f;
         public static float timeScale = 1f;
     }

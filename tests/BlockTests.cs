@@ -141,6 +141,7 @@ public class BlockTests
         BlockController other = Block("OnOffBlock", 0.5f, b => b.metadata.Add(1));
         BlockController dotted = Block("DottedLineBlockOn", 5, b => b.metadata.Add(1));
         Host.Touch(player.gameObject, onOff.gameObject);
+        Host.RunSeconds(0.1f);
         Host.Touch(player.gameObject, other.gameObject);
         Host.Step();
         Assert.False(GameManager.twoState[1]);

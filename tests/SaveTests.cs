@@ -53,6 +53,7 @@ public class SaveTests
         Assert.Equal(new[] { "Mario" }, GameManager.charactersUnlocked);
         Assert.Equal((0, "World 1 Map", Vector3.forward), (GameManager.coins, LevelManager.currentWorldMap, PlayerBehaviorWorldMap.spawnPos));
         Assert.Null(LevelManager.levels);
+        Assert.False(LevelManager.bonusLevels[0].unlocked);
     }
 
     [Fact]
@@ -128,9 +129,13 @@ public class SaveTests
         // A code as made before bonus levels: eleven fields.
         string old = "_021__LM_icl_iicii_42_2_¢2 Map_3_4";
         SaveManager.ImportFile(SaveManager.CreateKey(old) + old, "2");
+        // Houses 2 and 3, open in slot 1, are locked again.
+        LevelManager.bonusLevels = new[] { new LevelManager.BonusLevel(), new LevelManager.BonusLevel(), new LevelManager.BonusLevel() };
+        PlayerPrefs.SetString("SaveFile1/bonusLevelStatuses", "lrc");
+        save.LoadSave("1");
         save.LoadSave("2");
         Assert.Equal(42, GameManager.coins);
-        Assert.False(LevelManager.bonusLevels[0].unlocked);
+        Assert.DoesNotContain(LevelManager.bonusLevels, b => b.unlocked);
     }
 
     [Fact]
