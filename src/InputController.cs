@@ -220,10 +220,12 @@ public class InputController : MonoBehaviour
                 if (axisStates[i - 1] == 1)
                 {
                     AddNewMapping("+Axis " + i.ToString());
+                    break;
                 }
                 else if (axisStates[i - 1] == -1)
                 {
                     AddNewMapping("-Axis " + i.ToString());
+                    break;
                 }
             }
 

@@ -157,7 +157,9 @@ public class InputTests
 
         InputController.ChangeMapping(new Vector2(2, -5));
         Host.Axis("Axis 3", -1f);
+        Host.Axis("Axis 4", 0.9f);
         Host.Step();
+        Assert.Empty(Host.Errors);
         Assert.Equal("{align=center}-3 AXIS", InputController.GetFormattedMap(new Vector2(2, -5)));
         Assert.Equal("{align=center}BUTTON 3", InputController.GetFormattedMap(new Vector2(3, -5)));
         InputController.ChangeMapping(new Vector2(3, -6));
