@@ -922,9 +922,7 @@ public class EntityController : MonoBehaviour {
                             Destroy(transform.Find("PlayerCollision").gameObject);
                             Destroy(transform.Find("EntityCollision").gameObject);
                             Destroy(GetComponent<Collider2D>());
-                            // The returned IEnumerator is not started here, so this call has no
-                            // effect; the bird is only marked dead.
-                            DieAfterTime(10f);
+                            StartCoroutine(DieAfterTime(10f));
                         }
                         alive = false;
                         DropTimers();

@@ -107,6 +107,8 @@ public class EntityTests
         });
         Stomp(bullet);
         Assert.True(!bullet.alive && bullet.GetComponent<Rigidbody2D>().gravityScale == 6f && bullet.GetComponent<Collider2D>() == null);
+        Host.RunSeconds(10.1f);
+        Assert.True(bullet == null);
     }
 
     [Fact]
