@@ -75,9 +75,11 @@ namespace StandIn
         }
 
         // One contact message on both sides; a trigger collider on either makes it a trigger message.
+        // As in Unity, a disabled collider on either side meets nothing.
         public static void Contact(GameObject a, GameObject b, Phase phase)
         {
             Collider2D ca = a.GetComponent<Collider2D>(), cb = b.GetComponent<Collider2D>();
+            if ((ca != null && !ca.enabled) || (cb != null && !cb.enabled)) return;
             bool trigger = (ca != null && ca.isTrigger) || (cb != null && cb.isTrigger);
             Send(a, b, ca, cb, phase, trigger);
             Send(b, a, cb, ca, phase, trigger);

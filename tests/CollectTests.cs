@@ -43,6 +43,9 @@ public class CollectTests
         CollectableController timer = Collectable("Timer", 4, c => c.data = new[] { 30f });
         timer.gameObject.AddComponent<SpawnBonusParticle>().bonusParticle = Popup();
         Assert.False(pcoin.GetComponent<Collider2D>().enabled);
+        Host.Touch(Player(), pcoin.gameObject);
+        Host.Step();
+        Assert.Equal(0, GameManager.coins);
 
         Host.Touch(ko, coin.gameObject);
         Host.Touch(ko, timer.gameObject);
