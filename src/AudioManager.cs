@@ -160,7 +160,7 @@ public class AudioManager : MonoBehaviour
     }
     public void PlaySound(string name)
     {
-        // "None" or an empty name stops the music instead of looking up a sound.
+        // "None", a null or an empty name stops the music instead of looking up a sound.
         if (name == "None" || string.IsNullOrEmpty(name))
         {
             MuteOtherSounds();

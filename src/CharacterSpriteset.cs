@@ -1,5 +1,5 @@
 /// <summary>
-/// Inspector data behind GamestyleManager.sprites; nothing reads its members yet.
+/// Inspector data behind GamestyleManager.sprites; nothing reads its members.
 /// </summary>
 [System.Serializable]
 public class CharacterSpriteset

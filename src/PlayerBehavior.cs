@@ -9,11 +9,10 @@ using UnityEngine.SceneManagement;
 public class PlayerBehavior : MonoBehaviour
 {
     // Star power lasts 10 s. After a hit the player is safe for 2 s. A stomp launches it at 12
-    // units per second, the speed of a note block's launch range. Two projectiles may be out.
+    // units per second, the speed of a note block's launch range.
     const float STAR_TIME = 10f;
     const float SAFETY_TIME = 2f;
     const float BOUNCE_SPEED = 12f;
-    const int MAX_AMMO = 2;
     static readonly string[] CHARACTERS = { "Mario", "Luigi", "Toad", "Toadette", "Wario", "Waluigi" };
 
     public int playerNumber = 1;
@@ -54,7 +53,6 @@ public class PlayerBehavior : MonoBehaviour
         animator = GetComponent<Animator>();
         controller = GetComponent<PlayerController>();
         powerup = GameManager.startingPowerup[playerNumber - 1];
-        ammo = MAX_AMMO;
         if (checkpoint != Vector3.zero)
             transform.position = checkpoint;
         RefreshSprites();
@@ -119,7 +117,6 @@ public class PlayerBehavior : MonoBehaviour
         // A Super mushroom does not take a bigger power away.
         if (p != (int)Utils.Powerup.Super || !Utils.isBig(powerup))
             powerup = p;
-        ammo = MAX_AMMO;
         AudioManager.instance.PlaySound("Powerup");
         RefreshSprites();
     }

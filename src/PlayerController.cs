@@ -14,15 +14,9 @@ public class PlayerController : MonoBehaviour
 
     void FixedUpdate()
     {
-        Vector2 feet = transform.position;
-        Vector2 size = new Vector2(0.9f, 0.01f);
-        BoxCollider2D box = GetComponent<BoxCollider2D>();
-        if (box != null)
-        {
-            Bounds b = box.bounds;
-            feet = new Vector2(b.center.x, b.min.y);
-            size = new Vector2(b.size.x * 0.9f, 0.01f);
-        }
+        Bounds b = GetComponent<BoxCollider2D>().bounds;
+        Vector2 feet = new Vector2(b.center.x, b.min.y);
+        Vector2 size = new Vector2(b.size.x * 0.9f, 0.01f);
         m_Grounded = Physics2D.BoxCast(feet, size, 0f, Vector2.down, GROUND_PROBE, 1 << LayerMask.NameToLayer("Ground")).collider != null;
     }
 

@@ -31,7 +31,6 @@ public class ThemeApplier : MonoBehaviour
         Animator animator = GetComponent<Animator>();
         if (animator != null)
             animator.runtimeAnimatorController = s.animation;
-        triggered = true;
     }
 
     Spriteset GetSpriteset(string theme)

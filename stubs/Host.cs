@@ -81,17 +81,17 @@ namespace StandIn
             Collider2D ca = a.GetComponent<Collider2D>(), cb = b.GetComponent<Collider2D>();
             if ((ca != null && !ca.enabled) || (cb != null && !cb.enabled)) return;
             bool trigger = (ca != null && ca.isTrigger) || (cb != null && cb.isTrigger);
-            Send(a, b, ca, cb, phase, trigger);
-            Send(b, a, cb, ca, phase, trigger);
+            Send(a, b, cb, phase, trigger);
+            Send(b, a, ca, phase, trigger);
         }
 
-        static void Send(GameObject self, GameObject other, Collider2D own, Collider2D theirs, Phase phase, bool trigger)
+        static void Send(GameObject self, GameObject other, Collider2D theirs, Phase phase, bool trigger)
         {
             if (self.destroyed || other.destroyed || !self.activeInHierarchy) return;
             string message = (trigger ? "OnTrigger" : "OnCollision") + phase + "2D";
             object arg;
             if (trigger) arg = theirs ?? throw new ArgumentException(other.name + " has no collider to meet a trigger with");
-            else arg = new Collision2D { gameObject = other, collider = theirs, otherCollider = own };
+            else arg = new Collision2D { gameObject = other };
             // As in Unity, disabled behaviours get contact messages too.
             foreach (MonoBehaviour m in self.GetComponents<MonoBehaviour>())
                 if (!m.destroyed && Engine.Method(m.GetType(), message) != null) Engine.Call(m, message, arg);

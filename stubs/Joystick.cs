@@ -1,12 +1,10 @@
 // Replacement for the on-screen joystick asset that MobileControls and InputController use: the
-// stick follows the pointer's drag from where it was pressed, within its handle range.
+// stick follows the pointer's drag from where it was pressed, within 100 pixels.
 using UnityEngine;
 using UnityEngine.EventSystems;
 
 public class Joystick : MonoBehaviour
 {
-    public float handleRange = 1f;
-    public float deadZone = 0f;
     Vector2 input = Vector2.zero;
     Vector2 pressedAt;
     Vector2 lastFrameInput;
@@ -26,9 +24,8 @@ public class Joystick : MonoBehaviour
 
     public void OnDrag(PointerEventData eventData)
     {
-        Vector2 d = (eventData.position - pressedAt) / (100f * handleRange);
-        if (d.magnitude > 1f) d = d.normalized;
-        input = d.magnitude <= deadZone ? Vector2.zero : d;
+        Vector2 d = (eventData.position - pressedAt) / 100f;
+        input = d.magnitude > 1f ? d.normalized : d;
     }
 
     public virtual void OnPointerUp(PointerEventData eventData)

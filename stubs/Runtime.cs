@@ -20,7 +20,7 @@ namespace UnityEngine
         public static float timeScale = 1f;
     }
 
-    public enum LogType { Error, Assert, Warning, Log, Exception }
+    public enum LogType { Error, Warning, Log }
 
     public static class Debug
     {
@@ -130,7 +130,6 @@ namespace UnityEngine
         }
         public static bool GetKey(string name) => held.Contains(Check(name));
         public static bool GetKeyDown(string name) => down.Contains(Check(name));
-        public static bool GetKeyUp(string name) => up.Contains(Check(name));
         public static bool GetMouseButton(int button) => held.Contains("mouse " + button);
         public static bool GetMouseButtonDown(int button) => down.Contains("mouse " + button);
         public static bool GetMouseButtonUp(int button) => up.Contains("mouse " + button);
@@ -193,7 +192,6 @@ namespace UnityEngine
         public void SetTrigger(string name) => triggers.Add(name);
         public bool GetBool(string name) => parameters.TryGetValue(name, out object v) && v is bool b && b;
         public int GetInteger(string name) => parameters.TryGetValue(name, out object v) && v is int i ? i : 0;
-        public float GetFloat(string name) => parameters.TryGetValue(name, out object v) && v is float f ? f : 0f;
         public bool IsTriggerSet(string name) => triggers.Contains(name);
         public void Play(string stateName) => parameters["@state"] = stateName;
         public string GetStateName() => parameters.TryGetValue("@state", out object v) ? (string)v : null;

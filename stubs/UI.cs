@@ -14,10 +14,7 @@ namespace UnityEngine.EventSystems
     }
     public class UIBehaviour : MonoBehaviour
     {
-        protected virtual void Awake() { }
-        protected virtual void OnEnable() { }
         protected virtual void Start() { }
-        protected virtual void OnDisable() { }
     }
 }
 
@@ -103,7 +100,6 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         public string name { get; internal set; }
-        public int buildIndex { get; internal set; }
     }
 
     // LoadScene takes effect at the end of the frame: every object not kept by DontDestroyOnLoad is
@@ -115,7 +111,6 @@ namespace UnityEngine.SceneManagement
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
         public static Scene GetActiveScene() => active;
         public static void LoadScene(string sceneName) => Engine.pendingScene = sceneName;
-        public static void LoadScene(string sceneName, LoadSceneMode mode) => LoadScene(sceneName);
 
         internal static void Activate(string sceneName)
         {

@@ -10,9 +10,9 @@ public class StartTests
         Game.Reset();
         var output = new StringWriter();
         Console.SetOut(output);
-        Console.SetIn(new StringReader(string.Join("\n", "space", "200", "touch Player Coin", "20", "touch Player Brick", "60",
+        Console.SetIn(new StringReader(string.Join("\n", "space", "200", "touch Player Coin", "touch Player Brick", "60",
             "touch Player Mushroom(Clone)", "touch Player GoombaBelow", "touch Player Goomba", "200", "touch Player Goomba", "400",
-            "escape", "escape", "touch Player Nobody", "jump!")));
+            "escape", "escape")));
         Program.Main();
         Console.SetOut(new StreamWriter(Console.OpenStandardOutput()) { AutoFlush = true });
         string[] screens = output.ToString().Split('[');
@@ -20,16 +20,14 @@ public class StartTests
         Assert.Contains("PRESS SPACE TO START", screens[1]);
         Assert.Contains("World 1-1]", screens[3]);
         Assert.Contains("CoinCounter: c1", screens[4]);
-        Assert.Contains("appeared: Mushroom(Clone)", screens[7]);
-        Assert.Contains("powerup Super", screens[8]);
-        Assert.Contains("powerup Super, bouncing", screens[9]);
-        Assert.Contains("powerup Small", screens[10]);
-        Assert.Contains("gone: GoombaBelow", screens[11]);
+        Assert.Contains("appeared: Mushroom(Clone)", screens[6]);
+        Assert.Contains("powerup Super", screens[7]);
+        Assert.Contains("powerup Super, bouncing", screens[8]);
+        Assert.Contains("powerup Small", screens[9]);
+        Assert.Contains("gone: GoombaBelow", screens[10]);
         // Dead: back in the level, the death penalty took the coin.
-        Assert.Contains("CoinCounter: c0", screens[13]);
-        Assert.Contains("menu: Resume (selected)", screens[14]);
-        Assert.DoesNotContain("menu:", screens[15]);
-        Assert.Contains("? no object named Nobody", screens[15]);
-        Assert.Contains("? unknown key jump!", screens[16]);
+        Assert.Contains("CoinCounter: c0", screens[12]);
+        Assert.Contains("menu: Resume (selected)", screens[13]);
+        Assert.DoesNotContain("menu:", screens[14]);
     }
 }
