@@ -127,7 +127,7 @@ namespace UnityEngine
             {
                 foreach (MonoBehaviour b in before.OfType<MonoBehaviour>())
                 {
-                    StopCoroutine(b, null, null);
+                    StopCoroutines(b);
                     if (b.awoken) Message(b, "OnDisable");
                 }
                 return;
@@ -201,9 +201,9 @@ namespace UnityEngine
         }
 
         // ---------------- coroutines and Invoke ----------------
-        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string methodName = null)
+        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
-            var c = new Coroutine(owner, routine) { methodName = methodName };
+            var c = new Coroutine(owner, routine);
             if (!owner.go.activeInHierarchy)
             {
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
@@ -215,18 +215,9 @@ namespace UnityEngine
             return c;
         }
 
-        internal static void StopCoroutine(MonoBehaviour owner, Coroutine routine, IEnumerator e)
+        internal static void StopCoroutines(MonoBehaviour owner)
         {
-            foreach (Coroutine c in coroutines.Where(c => c.owner == (object)owner && (routine == null && e == null || c == routine || c.stack.Contains(e))).ToList())
-            {
-                c.done = true;
-                coroutines.Remove(c);
-            }
-        }
-
-        internal static void StopCoroutine(MonoBehaviour owner, string methodName)
-        {
-            foreach (Coroutine c in coroutines.Where(c => c.owner == (object)owner && c.methodName == methodName).ToList())
+            foreach (Coroutine c in coroutines.Where(c => c.owner == (object)owner).ToList())
             {
                 c.done = true;
                 coroutines.Remove(c);
@@ -334,7 +325,7 @@ namespace UnityEngine
                 if (b.isActiveAndEnabled) Message(b, "OnDisable");
                 Message(b, "OnDestroy");
             }
-            if (c is MonoBehaviour m) { StopCoroutine(m, null, null); invokes.RemoveAll(i => i.owner == (object)m); }
+            if (c is MonoBehaviour m) { StopCoroutines(m); invokes.RemoveAll(i => i.owner == (object)m); }
             c.destroyed = true;
             c.go.components.Remove(c);
         }

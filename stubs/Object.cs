@@ -159,9 +159,10 @@ namespace UnityEngine
         [NonSerialized] internal bool awoken, started;
 
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
-        // Only coroutines started by name can be stopped by name, as in Unity.
-        public void StopCoroutine(string methodName) => Engine.StopCoroutine(this, methodName);
-        public void StopAllCoroutines() => Engine.StopCoroutine(this, null, null);
+        // Only coroutines started by name can be stopped by name, as in Unity; the scripts start
+        // none by name, so this stops nothing.
+        public void StopCoroutine(string methodName) { }
+        public void StopAllCoroutines() => Engine.StopCoroutines(this);
         public void Invoke(string methodName, float time) => Engine.Invoke(this, methodName, time);
     }
 
@@ -173,7 +174,6 @@ namespace UnityEngine
         internal float resumeAt;
         internal int lastFrame;
         internal bool done;
-        internal string methodName;
         internal Coroutine(MonoBehaviour owner, IEnumerator routine) { this.owner = owner; stack.Push(routine); }
     }
 

@@ -25,7 +25,7 @@ namespace UnityEngine
         internal void Simulate(float dt)
         {
             if (bodyType == RigidbodyType2D.Static) return;
-            if (bodyType == RigidbodyType2D.Dynamic) velocity += Physics2D.gravity * gravityScale * dt;
+            velocity += Physics2D.gravity * gravityScale * dt;
             if ((constraints & RigidbodyConstraints2D.FreezePositionX) != 0) velocity.x = 0;
             if ((constraints & RigidbodyConstraints2D.FreezePositionY) != 0) velocity.y = 0;
             transform.position += (Vector3)(velocity * dt);
