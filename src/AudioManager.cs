@@ -164,6 +164,8 @@ public class AudioManager : MonoBehaviour
         if (name == "None" || string.IsNullOrEmpty(name))
         {
             MuteOtherSounds();
+            // Nothing plays now, so any track asked for next starts.
+            currentSound = null;
             return;
         }
 

@@ -115,20 +115,21 @@ public class BackdropManager : MonoBehaviour
         if (tiles.Count > index)
         {
             tiles[index].transform.localPosition = new Vector3(xDifference * (xm + dx) + phase.x + camPos.x * parralax.x, xDifference * (ym + dy) + phase.y + camPos.y * parralax.y, 0);
-            
-            if (appliers[0].GetThemeAnimation(connectedSubarea.background) != null)
+            // A scene with no subarea zone shows the "Ground" backdrop, a zone's default theme.
+            string background = connectedSubarea != null ? connectedSubarea.background : "Ground";
+            if (appliers[0].GetThemeAnimation(background) != null)
             {
                 // Rows above zero use appliers[1] when that theme has its own art.
-                if (ym + dy > 0 && appliers[1].GetThemeAnimation(connectedSubarea.background) != null)
+                if (ym + dy > 0 && appliers[1].GetThemeAnimation(background) != null)
                 {
                     // Assigning only on a change avoids resetting the animator every physics step.
-                    if (tiles[index].GetComponent<Animator>().runtimeAnimatorController != appliers[1].GetThemeAnimation(connectedSubarea.background))
-                        tiles[index].GetComponent<Animator>().runtimeAnimatorController = appliers[1].GetThemeAnimation(connectedSubarea.background);
+                    if (tiles[index].GetComponent<Animator>().runtimeAnimatorController != appliers[1].GetThemeAnimation(background))
+                        tiles[index].GetComponent<Animator>().runtimeAnimatorController = appliers[1].GetThemeAnimation(background);
                 }
                 else
                 {
-                    if (tiles[index].GetComponent<Animator>().runtimeAnimatorController != appliers[0].GetThemeAnimation(connectedSubarea.background))
-                        tiles[index].GetComponent<Animator>().runtimeAnimatorController = appliers[0].GetThemeAnimation(connectedSubarea.background);
+                    if (tiles[index].GetComponent<Animator>().runtimeAnimatorController != appliers[0].GetThemeAnimation(background))
+                        tiles[index].GetComponent<Animator>().runtimeAnimatorController = appliers[0].GetThemeAnimation(background);
                 }
             }
             else
@@ -136,11 +137,11 @@ public class BackdropManager : MonoBehaviour
                 // With no animation, the controller is cleared so the static sprite shows.
                 tiles[index].GetComponent<Animator>().runtimeAnimatorController = null;
 
-                if (ym + dy > 0 && appliers[1].GetThemeSprite(connectedSubarea.background) != null)
+                if (ym + dy > 0 && appliers[1].GetThemeSprite(background) != null)
                 {
-                    tiles[index].GetComponent<SpriteRenderer>().sprite = appliers[1].GetThemeSprite(connectedSubarea.background);
+                    tiles[index].GetComponent<SpriteRenderer>().sprite = appliers[1].GetThemeSprite(background);
                 }
-                else tiles[index].GetComponent<SpriteRenderer>().sprite = appliers[0].GetThemeSprite(connectedSubarea.background);
+                else tiles[index].GetComponent<SpriteRenderer>().sprite = appliers[0].GetThemeSprite(background);
             }
         }
     }

@@ -414,6 +414,7 @@ public class BossController : EntityController
     }
 
     public override IEnumerator DieAfterTime(float t) {
+        bool wasAlive = alive;
         if (alive) {
             alive = false;
             // Removing every collider keeps the dead boss from taking or dealing more hits while
@@ -423,7 +424,7 @@ public class BossController : EntityController
                 Destroy(c);
             }
         }
-        if (drop != null) {
+        if (drop != null && wasAlive) {
             GameObject d = Instantiate(drop, transform.position, transform.rotation);
             // A wand drop is given the sprite for the current game style.
             if (d.GetComponent<Goal>() != null && d.GetComponent<Goal>().type == Goal.GoalType.Wand) {

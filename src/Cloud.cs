@@ -23,9 +23,10 @@ public class Cloud : MonoBehaviour
 				}
 				GameObject gameObject = global::UnityEngine.Object.Instantiate<GameObject>(this.overrideEntityCollision, this.rider.transform.position, this.rider.transform.rotation);
 				gameObject.transform.SetParent(this.rider.transform);
-				foreach (object obj3 in gameObject.transform.transform)
+				// The first child is moved each time, as moving one shifts the rest down.
+				while (gameObject.transform.childCount > 0)
 				{
-					((Transform)obj3).SetParent(this.rider.transform);
+					gameObject.transform.GetChild(0).SetParent(this.rider.transform);
 				}
 			}
 		}

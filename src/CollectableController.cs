@@ -80,13 +80,13 @@ public class CollectableController : MonoBehaviour
                 {
                     if (manager.particle.GetComponent<SpriteFontDisplay>() != null)
                     {
-                        SpriteFontDisplay display = Instantiate(manager.particle, transform.position, transform.rotation).GetComponent<SpriteFontDisplay>();
-                        display.text = "{align=center}{color=*/Red}" + (manager.GetCollectedFacetCount() + 1).ToString();
                         if (collectableName == "RedCoin")
                         {
                             if (o.tag == "Player" || o.tag == "KO")
                             {
                                 collected = true;
+                                SpriteFontDisplay display = Instantiate(manager.particle, transform.position, transform.rotation).GetComponent<SpriteFontDisplay>();
+                                display.text = "{align=center}{color=*/Red}" + (manager.GetCollectedFacetCount() + 1).ToString();
                                 GameManager.coins++;
                                 // Non-final facets play "CollectN". The last one plays
                                 // "CollectAll" plus the total, for example "CollectAll5".
@@ -123,8 +123,9 @@ public class CollectableController : MonoBehaviour
                 if (o.tag == "Player" || o.tag == "KO")
                 {
                     collected = true;
-                    // Awards data[0] coins spread over time instead of all at once.
-                    StartCoroutine(GiveCoins((int)data[0]));
+                    // Awards data[0] coins spread over time instead of all at once. The game manager
+                    // runs it, so it goes on after this object is destroyed.
+                    GameManager.instance.StartCoroutine(GiveCoins((int)data[0]));
                     AudioManager.instance.PlaySound("BigCoin");
                     animator.SetTrigger("Collect");
                     // Detached so the pop-up arc is independent of any moving parent.

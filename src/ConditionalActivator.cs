@@ -22,12 +22,12 @@ public class ConditionalActivator : MonoBehaviour
             bool active = true;
 
             // An empty match always activates the part. Otherwise it is a comma list, and the
-            // appended comma lets the last entry match the same "style," pattern, so "a,b" becomes
-            // "a,b," and matches b. Invert flips the result.
+            // appended comma lets the last entry match the same ",style," pattern, so "a,b" becomes
+            // ",a,b," and matches b but not a tail of another entry. Invert flips the result.
             if (p.gamestyleMatch != "")
             {
                 p.gamestyleMatch += ",";
-                if (p.gamestyleMatch.ToLower().Contains(GameManager.gamestyle.ToLower() + ","))
+                if (("," + p.gamestyleMatch.ToLower()).Contains("," + GameManager.gamestyle.ToLower() + ","))
                 {
                     active &= !p.invertGamestyleMatch;
                 }

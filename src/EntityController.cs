@@ -339,7 +339,7 @@ public class EntityController : MonoBehaviour {
                     if (metadata[0] < 0) {
                         // The XOR is true when the player's side and the walking direction
                         // disagree. The check runs every 0.25 s.
-                        if (GetClosestPlayer().x < 0 ^ vel > 0) {
+                        if (GetClosestPlayer().x > 0 ^ vel > 0) {
                             vel *= -1;
                             Flip();
                         }
@@ -1209,7 +1209,7 @@ public class EntityController : MonoBehaviour {
                 references.Add(g);
             }
         }
-        else if ((tag == "Entity" || tag == "KO") && g.tag == "PlayerProjectile" || g.tag == "PlayerMelee") {
+        else if ((tag == "Entity" || tag == "KO") && (g.tag == "PlayerProjectile" || g.tag == "PlayerMelee")) {
             if (immuneToProjectiles) return;
             EntityController ec = g.GetComponent<EntityController>();
             // Player projectiles are used up on contact, but hammers pass through.
@@ -1520,6 +1520,7 @@ public class EntityController : MonoBehaviour {
     }
 
     public virtual IEnumerator DieAfterTime(float t = 0f) {
+        bool wasAlive = alive;
         if (alive) {
             // These two just spawn their debris and vanish, with no death animation or drop.
             if (entityName == "SpikeBall" || entityName == "ThwompShard") {
@@ -1551,8 +1552,8 @@ public class EntityController : MonoBehaviour {
                 p.ammo += 1;
             }
         }
-        // The drop is created even if already dead, so a second call spawns a second drop.
-        if (drop != null) {
+        // Only the call that killed it creates the drop, so a second call spawns no second drop.
+        if (drop != null && wasAlive) {
             GameObject d = Instantiate(drop, transform.position, transform.rotation);
             if (d.GetComponent<ThemeApplier>() != null && GetComponent<ThemeApplier>() != null) {
                 d.GetComponent<ThemeApplier>().ApplyTheme(GetComponent<ThemeApplier>().thisZone);

@@ -35,6 +35,7 @@ public class EntityStack : MonoBehaviour {
 
     private void StartStackMembers() {
         foreach (GameObject go in stackComponents) {
+            go.transform.SetParent(transform);
             EntityController ec = go.GetComponent<EntityController>();
             if (ec != null) {
                 if (vel == -999f)
@@ -53,7 +54,6 @@ public class EntityStack : MonoBehaviour {
     private void UpdateStackMembers() {
         for (int i = 0; i < stackComponents.Count; i++) {
             GameObject go = stackComponents[i];
-            go.transform.SetParent(transform);
             if (IsDead(go)) {
                 if (go != null && go.transform.parent == gameObject.transform)
                     go.transform.SetParent(null);
@@ -98,7 +98,7 @@ public class EntityStack : MonoBehaviour {
                         } else {
                             enCont.vel = vel;
                             Vector3 scale = go.transform.localScale;
-                            scale.x = -Mathf.Abs(scale.x) * Mathf.Abs(vel) / vel;
+                            scale.x = -Mathf.Abs(scale.x) * Mathf.Sign(vel);
                             go.transform.localScale = scale;
                         }
                     }

@@ -64,8 +64,9 @@ public class FrozenEnemy : MonoBehaviour
         }
         foreach (SpriteRenderer sprite in spriteRenderers)
         {
-            // Only x is driven here. Each renderer's y keeps the offset set in Start.
-            sprite.transform.localPosition = new Vector3(x, sprite.transform.localPosition.y, 0f);
+            // Only x is driven here, shaking around the collider's offset set in Start. Each
+            // renderer's y keeps the offset set in Start.
+            sprite.transform.localPosition = new Vector3(GetComponent<BoxCollider2D>().offset.x + x, sprite.transform.localPosition.y, 0f);
         }
     }
 
@@ -188,7 +189,8 @@ public class FrozenEnemy : MonoBehaviour
         if (reference != null)
         {
             reference.transform.position = transform.position;
-            reference.GetComponent<EntityController>().frozen = false;
+            if (reference.GetComponent<EntityController>() != null)
+                reference.GetComponent<EntityController>().frozen = false;
         }
     }
 }

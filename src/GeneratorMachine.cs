@@ -142,6 +142,7 @@ public class GeneratorMachine : MonoBehaviour
 
             foreach (GameObject destroyable in destroyables2)
             {
+                Destroy(destroyable);
                 Instantiate(explosion, destroyable.transform.position, transform.rotation);
                 // Three extra blasts per object on the first run, one afterwards.
                 for (int i = 0; i < (playedCutscene ? 1 : 3); i++)

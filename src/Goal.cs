@@ -62,9 +62,9 @@ public class Goal : MonoBehaviour
         }
         if (type == GoalType.Wand)
         {
-            // Passing false keeps the local values as world values when detaching. The wand then
-            // launches upward and spins until it lands.
-            gameObject.transform.SetParent(null, false);
+            // Detaching keeps the wand where it is in the world. It then launches upward and
+            // spins until it lands.
+            gameObject.transform.SetParent(null, true);
             GetComponent<Rigidbody2D>().velocity = new Vector2(0, 20f);
             spinning = true;
         }
@@ -111,8 +111,9 @@ public class Goal : MonoBehaviour
 
     private void OnCollisionEnter2D(Collision2D other)
     {
-        // Only while falling, so contact on the way up keeps it spinning.
-        if (other.gameObject.layer == 6 && GetComponent<Rigidbody2D>().velocity.y < 0)
+        // Only while falling, so contact on the way up keeps it spinning. The relative velocity is
+        // taken before the contact is resolved; the body's own velocity is already stopped here.
+        if (other.gameObject.layer == 6 && other.relativeVelocity.y > 0)
         {
             spinning = false;
         }

@@ -232,7 +232,7 @@ public class GoombossController : EntityController
             } else {
                 projDamage += 1;
             }
-            if (projDamage > projThreshold) {
+            if (projDamage >= projThreshold) {
                 TakeDamage();
             }
         }
@@ -258,6 +258,7 @@ public class GoombossController : EntityController
     }
 
     public override IEnumerator DieAfterTime(float t) {
+        bool wasAlive = alive;
         if (alive) {
             alive = false;
             Destroy(GetComponent<Collider2D>());
@@ -265,7 +266,7 @@ public class GoombossController : EntityController
                 Destroy(c);
             }
         }
-        if (drop != null) {
+        if (drop != null && wasAlive) {
             Instantiate(drop, transform.position, transform.rotation);
         }
         yield return new WaitForSeconds(t);

@@ -192,8 +192,8 @@ public class InputController : MonoBehaviour
             //Checks for Input.GetKeyDown results corresponding to allMappableInputs
             foreach (string inp in allMappableInputs)
             {
-                // The first match wins, and AddNewMapping resets changeMapping, so later checks in
-                // this frame use the new state.
+                // The first match wins. AddNewMapping resets changeMapping, so any later input in
+                // this frame binds nothing.
                 if (Input.GetKeyDown(inp))
                 {
                     AddNewMapping(inp);
@@ -252,6 +252,8 @@ public class InputController : MonoBehaviour
 
     void AddNewMapping(string key)
     {
+        // A second input in the frame that ended remapping is ignored.
+        if (changeMapping == Vector2.left) return;
         //Decides which list to add mapping to
         switch (changeMapping.y)
         {

@@ -14,7 +14,7 @@ public class MinigameBalloon : MonoBehaviour
     {
         controller = ToadHouseController.instance;
         // Launched upward at a random speed of 5 to 8 with a slight random sideways drift.
-        GetComponent<Rigidbody2D>().velocity = new Vector2(Random.Range(-0.5f, 0.5f), Random.Range(5, 8));
+        GetComponent<Rigidbody2D>().velocity = new Vector2(Random.Range(-0.5f, 0.5f), Random.Range(5f, 8f));
 
         // A negative type shows the sprite of controller.references[0]; otherwise type indexes
         // PlayerPrefabs.powerups.

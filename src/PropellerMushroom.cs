@@ -38,7 +38,7 @@ public class PropellerMushroom : EntityController {
             else if (timer < 17.5f * HALF_TIME)
                 transform.position = origin + new Vector3(timer / HALF_TIME, 0.5f + (1.5f * Mathf.Cos(Mathf.PI * (timer - 13.5f * HALF_TIME) / (4f * HALF_TIME))));
             else if (timer < 30f * HALF_TIME)
-                rb.velocity = new Vector2(1f / HALF_TIME, rb.velocity.y + 18f * Time.deltaTime);
+                rb.velocity = new Vector2(1f / HALF_TIME, rb.velocity.y - 18f * Time.deltaTime);
             else Destroy(gameObject);
         }
     }

@@ -175,6 +175,10 @@ public class SaveManager : MonoBehaviour
                 charactersUnlocked += "t";
             else if (t == "Toadette")
                 charactersUnlocked += "T";
+            else if (t == "Wario")
+                charactersUnlocked += "W";
+            else if (t == "Waluigi")
+                charactersUnlocked += "w";
         }
         PlayerPrefs.SetString("SaveFile" + file + "/charactersUnlocked", charactersUnlocked);
 

@@ -56,7 +56,7 @@ public class SceneFader : MonoBehaviour
 			// Transitions run at twice the speed of scene fades.
 			t -= Time.deltaTime * speed * 2f;
 			float a = fadeCurve.Evaluate(t);
-			image.color = new Color(0f, 0f, 0f, t);
+			image.color = new Color(0f, 0f, 0f, a);
 			yield return 0;
 		}
 
@@ -72,7 +72,7 @@ public class SceneFader : MonoBehaviour
 		{
 			t += Time.deltaTime * speed * 2f;
 			float a = fadeCurve.Evaluate(t);
-			image.color = new Color(0f, 0f, 0f, t);
+			image.color = new Color(0f, 0f, 0f, a);
 			yield return 0;
 		}
 	}
@@ -90,7 +90,7 @@ public class SceneFader : MonoBehaviour
 		{
 			t -= Time.deltaTime * speed;
 			float a = fadeCurve.Evaluate(t);
-			image.color = new Color(0f, 0f, 0f, t);
+			image.color = new Color(0f, 0f, 0f, a);
 			yield return 0;
 		}
 
@@ -106,7 +106,7 @@ public class SceneFader : MonoBehaviour
 		{
 			t += Time.deltaTime * speed;
 			float a = fadeCurve.Evaluate(t);
-			image.color = new Color(0f, 0f, 0f, t);
+			image.color = new Color(0f, 0f, 0f, a);
 			yield return 0;
 		}
 

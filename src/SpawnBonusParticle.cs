@@ -22,12 +22,15 @@ public class SpawnBonusParticle : MonoBehaviour
             font.text = "{align=center}{font=*/Particle}" + bonusText;
         }
         // Letter spacing depends on game style: 3/8 = 0.375 units for SMB and 0.465 otherwise.
-        if (GameManager.gamestyle == "SMB")
+        if (font != null)
         {
-            font.spacing = 3f / 8;
-        } else
-        {
-            font.spacing = 0.465f;
+            if (GameManager.gamestyle == "SMB")
+            {
+                font.spacing = 3f / 8;
+            } else
+            {
+                font.spacing = 0.465f;
+            }
         }
         return gameObj;
     }

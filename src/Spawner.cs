@@ -135,7 +135,8 @@ public class Spawner : MonoBehaviour
                 if (themeApplier.thisZone != null)
                 {
                     sprite.sprite = themeApplier.GetThemeSprite(themeApplier.thisZone);
-                    escort.GetComponent<Animator>().runtimeAnimatorController = themeApplier.GetThemeAnimation(themeApplier.thisZone);
+                    if (escort.GetComponent<Animator>() != null)
+                        escort.GetComponent<Animator>().runtimeAnimatorController = themeApplier.GetThemeAnimation(themeApplier.thisZone);
                 }
                 else
                 {

@@ -171,7 +171,7 @@ public class SpikeTop : EntityController {
         float saveY = transform.rotation.eulerAngles.z;
         rb.velocity = Vector2.zero;
         foreach (GameObject obj in references)
-            obj.SetActive(Mathf.RoundToInt(saveY + delta) == 0);
+            obj.SetActive(Mathf.RoundToInt(saveY + delta) % 360 == 0);
         turning = true;
         for (int i = 1; i <= 30; i++) {
             transform.rotation = Quaternion.Euler(0f, 0f, saveY + delta * (i / 30f));

@@ -129,8 +129,9 @@ public class SpriteFontDisplay : MonoBehaviour
                         sprite1.rectTransform.localPosition = new Vector3(spacing * (-textLiteral.Length / 2f + 0.5f + nPos.x), spacing * nPos.y, 0);
                     } else if (align == "right")
                     {
-                        // Right alignment runs the characters leftward from the origin.
-                        sprite1.rectTransform.GetComponent<RectTransform>().localPosition = new Vector3(-spacing * nPos.x, spacing * nPos.y, 0);
+                        // Right alignment ends the text at the origin: 3 characters at spacing 1
+                        // sit at -2, -1 and 0.
+                        sprite1.rectTransform.GetComponent<RectTransform>().localPosition = new Vector3(spacing * (nPos.x - textLiteral.Length + 1), spacing * nPos.y, 0);
                     } else
                     {
                         sprite1.rectTransform.GetComponent<RectTransform>().localPosition = new Vector3(spacing * nPos.x, spacing * nPos.y, 0);
@@ -150,7 +151,7 @@ public class SpriteFontDisplay : MonoBehaviour
                         sprite2.transform.localPosition = new Vector3(spacing * (-textLiteral.Length / 2f + 0.5f + nPos.x), spacing * nPos.y, 0);
                     } else if (align == "right")
                     {
-                        sprite2.transform.localPosition = new Vector3(-spacing * nPos.x, spacing * nPos.y, 0);
+                        sprite2.transform.localPosition = new Vector3(spacing * (nPos.x - textLiteral.Length + 1), spacing * nPos.y, 0);
                     } else
                     {
                         sprite2.transform.localPosition = new Vector3(spacing * nPos.x, spacing * nPos.y, 0);

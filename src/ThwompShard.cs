@@ -8,6 +8,7 @@ using System.Collections;
 public class ThwompShard : EntityController {
     [HideInInspector]
     public ThwompKingController boss;
+    bool parried;
 
     protected override void Start() {
         base.Start();
@@ -64,6 +65,9 @@ public class ThwompShard : EntityController {
     /// it notifies the boss and breaks.
     /// </summary>
     private IEnumerator Parried() {
+        // One parry for one hit, however many physics steps the contact lasts.
+        if (parried) yield break;
+        parried = true;
         Vector3 startPos = transform.position;
         rb.gravityScale = 0f;
         float t = 0f;

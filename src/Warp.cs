@@ -25,10 +25,10 @@ public class Warp : MonoBehaviour
             link = this;
         }
 
-        // This throws if the scene has no SubareaZone. A global zone is the default here;
-        // OnTriggerStay2D replaces it with any zone the warp overlaps.
-        if (FindObjectOfType<SubareaZone>().global) {
-            subarea = FindObjectOfType<SubareaZone>();
+        // A global zone is the default here; OnTriggerStay2D replaces it with any zone the warp
+        // overlaps.
+        foreach (SubareaZone zone in FindObjectsOfType<SubareaZone>()) {
+            if (zone.global) subarea = zone;
         }
             
         // Side pipes use half-unit steps and up and down pipes a full unit; doors, vines and

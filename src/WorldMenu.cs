@@ -90,11 +90,11 @@ public class WorldMenu : MonoBehaviour
     }
 
     /// <summary>
-    /// Entry point for the on-screen button. It applies the same checks as Fire2 but without the
-    /// inTransition check.
+    /// Entry point for the on-screen button. It applies the same checks as Fire2, so a click during
+    /// a transition is ignored.
     /// </summary>
     public void ButtonClicked() {
-        if (!PauseMenu.paused) 
+        if (!PauseMenu.paused && !inTransition) 
         {
             if (GameManager.allowEntityMovement || menuOpen) 
             {

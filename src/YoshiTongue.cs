@@ -8,8 +8,8 @@ public class YoshiTongue : MonoBehaviour
     GameObject eatenEntity;
 
     void Start() {
-        // Delivery happens once, half a second after the tongue spawns.
-        Invoke("Deactivate", 0.5f);
+        // Delivery happens once, timeActive seconds after the tongue spawns.
+        Invoke("Deactivate", timeActive);
     }
     /// <summary>
     /// Only the first object caught is kept: the entity check runs before berries and collectables,
@@ -23,6 +23,7 @@ public class YoshiTongue : MonoBehaviour
                     // a fire snake tail hands over to its parent entity
                     if (thing.TryGetComponent<FireSnakeTail>(out FireSnakeTail thingFireSnakeTail)) {
                         thingEntity = thingFireSnakeTail.parent;
+                        thing = thingEntity.gameObject;
                     }
 
                     // Stripping colliders, joints and bodies keeps the object from re-triggering
@@ -37,8 +38,7 @@ public class YoshiTongue : MonoBehaviour
                         Destroy(i);
                     }
 
-                    // When a fire snake tail was caught, this disables the parent's controller
-                    // while the tail itself is carried.
+                    // When a fire snake tail was caught, its parent is the one disabled and carried.
                     thingEntity.enabled = false;
                     thing.transform.SetParent(tongueTip.transform);
                     thing.transform.localPosition = Vector3.zero;

@@ -85,13 +85,15 @@ namespace StandIn
             Send(b, a, ca, phase, trigger);
         }
 
+        static Vector2 Velocity(GameObject go) => go.GetComponent<Rigidbody2D>()?.velocity ?? Vector2.zero;
+
         static void Send(GameObject self, GameObject other, Collider2D theirs, Phase phase, bool trigger)
         {
             if (self.destroyed || other.destroyed || !self.activeInHierarchy) return;
             string message = (trigger ? "OnTrigger" : "OnCollision") + phase + "2D";
             object arg;
             if (trigger) arg = theirs ?? throw new ArgumentException(other.name + " has no collider to meet a trigger with");
-            else arg = new Collision2D { gameObject = other };
+            else arg = new Collision2D { gameObject = other, relativeVelocity = Velocity(other) - Velocity(self) };
             // As in Unity, disabled behaviours get contact messages too.
             foreach (MonoBehaviour m in self.GetComponents<MonoBehaviour>())
                 if (!m.destroyed && Engine.Method(m.GetType(), message) != null) Engine.Call(m, message, arg);

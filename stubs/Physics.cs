@@ -71,6 +71,8 @@ namespace UnityEngine
     public class Collision2D
     {
         public GameObject gameObject { get; internal set; }
+        // The other body's velocity less this one's, as they meet.
+        public Vector2 relativeVelocity { get; internal set; }
     }
 
     public struct RaycastHit2D
