@@ -98,7 +98,9 @@ public class EntityStack : MonoBehaviour {
                         } else {
                             enCont.vel = vel;
                             Vector3 scale = go.transform.localScale;
-                            scale.x = -Mathf.Abs(scale.x) * Mathf.Sign(vel);
+                            // A shared speed of zero has no side, so the member keeps its facing.
+                            if (vel != 0f)
+                                scale.x = -Mathf.Abs(scale.x) * Mathf.Abs(vel) / vel;
                             go.transform.localScale = scale;
                         }
                     }

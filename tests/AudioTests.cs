@@ -49,6 +49,8 @@ public class AudioTests
         Assert.True(!Sound("SMAS", "Ground").source.isPlaying && Sound("SMB", "Star").source.isPlaying);
         audio.PlaySound("None");
         Assert.False(Sound("SMB", "Star").source.isPlaying);
+        audio.PlaySound("Star");
+        Assert.True(Sound("SMB", "Star").source.isPlaying);
 
         audio.PlaySound("SMB", "Note", Music.stringToPitchShift("C5"));
         audio.PlaySound("SMB", "Note", Music.stringToPitchShift("D5"));

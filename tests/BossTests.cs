@@ -142,10 +142,13 @@ public class BossTests
         Host.RunSeconds(2.1f);
         ThwompShard shard = UnityEngine.Object.FindObjectsOfType<ThwompShard>().Single();
         Assert.Same(king, shard.boss);
-        Host.Step(() => Host.Contact(player.gameObject, shard.gameObject, Host.Phase.Stay));
+        // A contact over two physics steps of one frame is one parry.
+        Host.Step(() => { Host.Contact(player.gameObject, shard.gameObject, Host.Phase.Stay); Host.Contact(player.gameObject, shard.gameObject, Host.Phase.Stay); });
         Host.RunSeconds(0.6f);
         Assert.True(shard == null && GameObject.Find("Shatter(Clone)") != null);
-        for (int i = 0; i < 4; i++) king.Parried();
+        for (int i = 0; i < 3; i++) king.Parried();
+        Assert.True(king.alive);
+        king.Parried();
         Assert.False(king.alive);
 
         ThwompShard ground = UnityEngine.Object.Instantiate(harmful).GetComponent<ThwompShard>();
@@ -199,6 +202,7 @@ public class BossTests
                 g.beam = Scenes.Obj("Beam");
                 g.explosion = Host.Prefab(Scenes.Obj("Boom"));
                 g.destroyables.Add(wall);
+                g.destroyables2.Add(Scenes.Obj("Rock"));
             });
         });
         Host.Step();
@@ -218,7 +222,7 @@ public class BossTests
         Assert.True(star.activeSelf && wall != null);
         Host.Press("z");
         Host.RunSeconds(2f);
-        Assert.True(wall == null && GameObject.Find("Boom(Clone)") != null);
+        Assert.True(wall == null && GameObject.Find("Rock") == null && GameObject.Find("Boom(Clone)") != null);
         Assert.Equal("GottaGo", UnityEngine.Object.FindObjectOfType<SubareaZone>().file);
         Host.RunSeconds(0.5f);
         Assert.True(GameManager.allowEntityMovement && GeneratorMachine.playedCutscene);
@@ -270,6 +274,7 @@ public class BossTests
         Assert.True(card.spinning && card.flag.GetComponent<Rigidbody2D>().velocity.y == 10f);
 
         Assert.Null(wand.transform.parent);
+        Assert.Equal(3f, wand.transform.position.x);
         Assert.True(wand.spinning && wand.GetComponent<Rigidbody2D>().velocity.y > 0);
         Host.RunSeconds(1.2f);
         GameObject floor = Scenes.Obj("Floor", layer: 6);

@@ -39,7 +39,7 @@ public class CollectTests
         Game.Load(Scenes.LevelScene);
         GameObject ko = Scenes.Obj("Shell", tag: "KO");
         CollectableController coin = Collectable("Coin", 1), pcoin = Collectable("PCoin", 2);
-        CollectableController big = Collectable("BigCoin", 3, c => c.data = new[] { 10f });
+        CollectableController big = Collectable("BigCoin", 3, c => c.data = new[] { 90f });
         CollectableController timer = Collectable("Timer", 4, c => c.data = new[] { 30f });
         timer.gameObject.AddComponent<SpawnBonusParticle>().bonusParticle = Popup();
         Assert.False(pcoin.GetComponent<Collider2D>().enabled);
@@ -54,10 +54,11 @@ public class CollectTests
         Assert.True(Game.Playing("Coin"));
         Assert.True(Game.Playing("BigCoin"));
         Assert.InRange(GameManager.coins, 2, 3);
-        Host.RunSeconds(0.4f);
-        Assert.Equal(11, GameManager.coins);
-        Host.RunSeconds(0.7f);
+        Host.RunSeconds(1.1f);
         Assert.True(coin == null && big == null && timer != null);
+        // The big coin pays all of its value after it is gone.
+        Host.RunSeconds(1f);
+        Assert.Equal(91, GameManager.coins);
 
         float left = GameManager.timer;
         Host.Touch(Player(), timer.gameObject);

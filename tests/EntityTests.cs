@@ -217,6 +217,12 @@ public class EntityTests
         Host.Step(() => Host.Contact(other.gameObject, walker.gameObject, Host.Phase.Stay));
         Assert.True(other.vel > 0 && walker.vel < 0);
 
+        // A green goomba turns toward the player.
+        EntityController green = Enemy("GreenGoomba", 12, 0.25f);
+        player.transform.position = new Vector3(20, 0, 0);
+        Host.RunSeconds(0.3f);
+        Assert.True(green.vel > 0);
+
         GameManager.allowEntityMovement = false;
         Host.Step();
         Vector3 at = walker.transform.position;
@@ -346,14 +352,23 @@ public class EntityTests
         GameObject block = Host.Prefab(Scenes.Obj("IceBlock"));
         Scenes.Add<Rigidbody2D>(block, r => r.gravityScale = 0f);
         Scenes.Add<BoxCollider2D>(block);
-        Scenes.Add<FrozenEnemy>(block, f => f.enemy = Scenes.Add<SpriteRenderer>(Scenes.Obj("Inside", block.transform)));
+        Scenes.Add<FrozenEnemy>(block, f =>
+        {
+            f.enemy = Scenes.Add<SpriteRenderer>(Scenes.Obj("Inside", block.transform));
+            f.sizes = new[] { new Vector2(2, 1) };
+            f.frozenSprites = new[] { Scenes.Add<ThemeApplier>(block) };
+            f.spriteRenderers = new[] { Scenes.Add<SpriteRenderer>(Scenes.Obj("Ice", block.transform)), Scenes.Add<SpriteRenderer>(Scenes.Obj("Frame", block.transform)) };
+        });
         GameObject ice = Prefab("Iceball", "Iceball", 4f, 0f, 4f);
         ice.tag = "PlayerProjectile";
         ice.GetComponent<Collider2D>().isTrigger = true;
         ice.GetComponent<EntityController>().references.AddRange(new[] { null, null, block });
-        EntityController frozen = Enemy("Goomba", 7);
+        EntityController frozen = Enemy("Goomba", 7, e => e.spriteSize = new Vector2(2, 1));
         Host.Step(() => Host.Contact(UnityEngine.Object.Instantiate(ice), frozen.gameObject, Host.Phase.Enter));
+        Host.Step();
         Assert.True(frozen.frozen && GameObject.Find("IceBlock(Clone)") != null);
+        // A block two wide sits over the middle of the enemy.
+        Assert.Equal(0.5f, GameObject.Find("IceBlock(Clone)").transform.Find("Ice").localPosition.x);
         Assert.True(frozen.transform.position.y < -1000f);
 
         GameObject hammer = Scenes.Obj("Hammer", tag: "EnemyProjectile");
@@ -381,5 +396,13 @@ public class EntityTests
         bonus.DropTimers();
         bonus.DropTimers();
         Assert.Equal(timer + 2f, GameManager.timer);
+
+        // A melee hit kills enemies, not items.
+        GameObject swipe = Scenes.Obj("Swipe", tag: "PlayerMelee");
+        Scenes.Add<BoxCollider2D>(swipe, c => c.isTrigger = true);
+        EntityController item = Enemy("Powerup", 11, e => e.tag = "Untagged", 1f);
+        Host.Contact(swipe, item.gameObject, Host.Phase.Enter);
+        Host.Contact(swipe, immune.gameObject, Host.Phase.Enter);
+        Assert.True(item.alive && !immune.alive);
     }
 }

@@ -83,6 +83,9 @@ public class GroupTests
         Assert.True(propeller.GetComponent<Rigidbody2D>().velocity.y > 9f);
         Host.RunSeconds(0.7f);
         Assert.True(propeller.GetComponent<Rigidbody2D>().velocity.y <= 0f);
+        // Past its drift path it falls.
+        Host.RunSeconds(7.5f);
+        Assert.True(propeller.GetComponent<Rigidbody2D>().velocity.y < -1f);
     }
 
     [Fact]
@@ -144,6 +147,14 @@ public class GroupTests
         Assert.Same(player.GetComponent<PlayerPrefabs>().powerups[2], hatching.drop);
         Host.RunSeconds(1.2f);
         Assert.NotNull(GameObject.Find("Powerup2(Clone)"));
+
+        // A fire snake caught by its tail is eaten whole.
+        FireSnake snake = Make<FireSnake>("Snake", "FireSnake", 3, 2f);
+        FireSnakeTail tail = Make<FireSnakeTail>("Tail", "FireSnake", 4, 0f, t => { t.parent = snake; t.parentSegment = snake.gameObject; });
+        Host.Contact(Tongue().gameObject, tail.gameObject, Host.Phase.Stay);
+        Assert.Equal("Tip", snake.transform.parent.name);
+        Host.RunSeconds(0.6f);
+        Assert.True(snake == null && tail == null);
     }
 
     [Fact]
@@ -155,9 +166,17 @@ public class GroupTests
         Host.Build(() => stack = Scenes.Add<EntityStack>(Scenes.Obj("Pokey"), s => { s.type = "Pokey"; s.stackComponents = new List<GameObject> { bottom.gameObject, top.gameObject }; }));
         Host.Run(3);
         Assert.Equal((1f, -1f, -1f), (top.transform.position.y - bottom.transform.position.y, bottom.vel, top.vel));
-        top.Die();
+        // A stopped member's speed becomes the stack's.
+        Host.RunSeconds(0.2f);
+        bottom.vel = 0f;
         Host.Step();
-        Assert.False(bottom.alive);
+        Host.Step();
+        Assert.Equal((0f, 1f), (top.vel, top.transform.localScale.x));
+        // The top piece carried off leaves the stack, and the rest falls apart.
+        GameObject tip = Scenes.Obj("Tip");
+        top.transform.SetParent(tip.transform);
+        Host.Step();
+        Assert.True(top.transform.parent == tip.transform && top.alive && !bottom.alive);
     }
 
     [Fact]
@@ -189,6 +208,14 @@ public class GroupTests
         Host.RunSeconds(3.1f);
         Vector3 near = GameObject.Find("Spawned(Clone)").transform.position;
         Assert.True(near.y == 1f && near.x >= 8f && near.x < 8.3f);
+
+        // A themed spawn with no animator.
+        GameObject plain = Host.Prefab(Scenes.Obj("Plain"));
+        Scenes.Add<SpriteRenderer>(plain);
+        Scenes.Add<ThemeApplier>(plain, t => t.thisZone = UnityEngine.Object.FindObjectOfType<SubareaZone>());
+        Host.Build(() => Scenes.Add<Spawner>(Scenes.Obj("Dropper"), s => { s.spawn = plain; s.interval = 0.1f; s.alwaysLoaded = true; s.sound = ""; }));
+        Host.RunSeconds(0.2f);
+        Assert.True(GameObject.Find("Plain(Clone)") != null && Host.Errors.Count == 0);
     }
 
     [Fact]

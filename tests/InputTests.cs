@@ -143,7 +143,7 @@ public class InputTests
         Vector2 jump2 = new Vector2(1, -4);
         InputController.ChangeMapping(jump2);
         Assert.Equal("{color=*/Red}{align=center}L", InputController.GetFormattedMap(jump2));
-        Host.Press("left shift");
+        Host.Press("left shift", "mouse 1");
         Assert.Equal("{align=center}L. SHIFT", InputController.GetFormattedMap(jump2));
 
         InputController.ChangeMapping(jump2);

@@ -256,6 +256,10 @@ public class MenuTests
         Assert.Equal("L", g[2].sprite.name);
         Assert.Equal(new Vector3(-3f, -1, 0), g[2].transform.localPosition);
 
+        text.text = "{align=right}AB";
+        Host.Step();
+        Assert.Equal((-1f, 0f), (glyphs()[0].transform.localPosition.x, glyphs()[1].transform.localPosition.x));
+
         text.text = "{font=SMB/Symbolic}{color=blue}A";
         Host.Step();
         Host.Step();

@@ -22,6 +22,7 @@ public class SaveTests
         GameManager.coins = 42;
         GameManager.startingPowerup[0] = 2;
         GameManager.charactersUnlocked.Add("Luigi");
+        GameManager.charactersUnlocked.Add("Wario");
         LevelManager.levels[1].status = Level.Status.Clear;
         LevelManager.levels[0].moons[2] = true;
         LevelManager.bonusLevels[0].unlocked = true;
@@ -36,7 +37,7 @@ public class SaveTests
     {
         Assert.Equal(42, GameManager.coins);
         Assert.Equal(2, GameManager.startingPowerup[0]);
-        Assert.Equal(new[] { "Mario", "Luigi" }, GameManager.charactersUnlocked);
+        Assert.Equal(new[] { "Mario", "Luigi", "Wario" }, GameManager.charactersUnlocked);
         Assert.Equal(Level.Status.Clear, LevelManager.levels[1].status);
         Assert.Equal(new[] { false, false, true }, LevelManager.levels[0].moons);
         Assert.True(LevelManager.bonusLevels[0].unlocked);

@@ -50,7 +50,7 @@ public class ThemeTests
     public void TheBackdropKeepsNineTilesAroundTheCameraAndDriftsSkies()
     {
         Game.Reset();
-        Sprite sky = S("sky"), skyTop = S("skyTop");
+        Sprite sky = S("sky"), skyTop = S("skyTop"), ground = S("ground");
         BackdropManager backdrop = null;
         Host.Build(() =>
         {
@@ -64,7 +64,7 @@ public class ThemeTests
                 b.tile = new[] { tile };
                 b.appliers = new[]
                 {
-                    Scenes.Add<ThemeApplier>(Host.Prefab(Scenes.Obj("Low")), t => t.spritesets = new[] { new Spriteset { gameStyle = "SMB", theme = "Sky", sprite = sky } }),
+                    Scenes.Add<ThemeApplier>(Host.Prefab(Scenes.Obj("Low")), t => t.spritesets = new[] { new Spriteset { gameStyle = "SMB", theme = "Sky", sprite = sky }, new Spriteset { gameStyle = "SMB", theme = "Ground", sprite = ground } }),
                     Scenes.Add<ThemeApplier>(Host.Prefab(Scenes.Obj("High")), t => t.spritesets = new[] { new Spriteset { gameStyle = "SMB", theme = "Sky", sprite = skyTop } }),
                 };
             });
@@ -76,6 +76,11 @@ public class ThemeTests
         Assert.Equal(-1f, first.localPosition.x, 1);
         Assert.Same(sky, first.GetComponent<SpriteRenderer>().sprite);
         Assert.Same(skyTop, backdrop.transform.GetChild(6).GetComponent<SpriteRenderer>().sprite);
+
+        // With no zone the Ground art shows.
+        backdrop.connectedSubarea = null;
+        Host.Run(2);
+        Assert.Same(ground, first.GetComponent<SpriteRenderer>().sprite);
     }
 
     [Fact]
