@@ -62,11 +62,12 @@ public class FrozenEnemy : MonoBehaviour
         {
             x = 0.1f * Mathf.Sin(Time.time * 50f);
         }
+        // Only x is driven here, shaking around the collider's offset set in Start. Each
+        // renderer's y keeps the offset set in Start.
+        x += GetComponent<BoxCollider2D>().offset.x;
         foreach (SpriteRenderer sprite in spriteRenderers)
         {
-            // Only x is driven here, shaking around the collider's offset set in Start. Each
-            // renderer's y keeps the offset set in Start.
-            sprite.transform.localPosition = new Vector3(GetComponent<BoxCollider2D>().offset.x + x, sprite.transform.localPosition.y, 0f);
+            sprite.transform.localPosition = new Vector3(x, sprite.transform.localPosition.y, 0f);
         }
     }
 
