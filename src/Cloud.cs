@@ -8,25 +8,25 @@ public class Cloud : MonoBehaviour
 		this.sprite = base.GetComponent<SpriteRenderer>();
 		if (this.rider != null)
 		{
-			EntityController component = this.rider.GetComponent<EntityController>();
-			if (component != null)
+			EntityController entity = this.rider.GetComponent<EntityController>();
+			if (entity != null)
 			{
 				// A preset rider loses its own colliders and effectors, replaced by children of
 				// the overrideEntityCollision instance reparented onto the rider.
-				foreach (Collider2D obj in component.GetComponentsInChildren<Collider2D>())
+				foreach (Collider2D collider in entity.GetComponentsInChildren<Collider2D>())
 				{
-					global::UnityEngine.Object.Destroy(obj);
+					global::UnityEngine.Object.Destroy(collider);
 				}
-				foreach (PlatformEffector2D obj2 in component.GetComponentsInChildren<PlatformEffector2D>())
+				foreach (PlatformEffector2D effector in entity.GetComponentsInChildren<PlatformEffector2D>())
 				{
-					global::UnityEngine.Object.Destroy(obj2);
+					global::UnityEngine.Object.Destroy(effector);
 				}
-				GameObject gameObject = global::UnityEngine.Object.Instantiate<GameObject>(this.overrideEntityCollision, this.rider.transform.position, this.rider.transform.rotation);
-				gameObject.transform.SetParent(this.rider.transform);
+				GameObject collision = global::UnityEngine.Object.Instantiate<GameObject>(this.overrideEntityCollision, this.rider.transform.position, this.rider.transform.rotation);
+				collision.transform.SetParent(this.rider.transform);
 				// The first child is moved each time, as moving one shifts the rest down.
-				while (gameObject.transform.childCount > 0)
+				while (collision.transform.childCount > 0)
 				{
-					gameObject.transform.GetChild(0).SetParent(this.rider.transform);
+					collision.transform.GetChild(0).SetParent(this.rider.transform);
 				}
 			}
 		}
@@ -58,21 +58,21 @@ public class Cloud : MonoBehaviour
 		{
 			base.GetComponent<SpriteRenderer>().sortingOrder = 1001;
 			this.playerBasedObjs.SetActive(this.rider.GetComponent<PlayerBehavior>() != null);
-			EntityController component = this.rider.GetComponent<EntityController>();
-			if (!(component != null))
+			EntityController entity = this.rider.GetComponent<EntityController>();
+			if (entity == null)
 			{
 				this.despawnCheck();
 				return;
 			}
 			if (this.loaded)
 			{
-				component.loaded = true;
+				entity.loaded = true;
 			}
 			base.GetComponent<SpriteRenderer>().sortingOrder = 2;
 			// A dead rider is released so despawnCheck runs on the following frames.
-			if (!component.alive)
+			if (!entity.alive)
 			{
-				if (component.transform.parent == base.transform)
+				if (entity.transform.parent == base.transform)
 				{
 					this.rider.transform.SetParent(null);
 				}
@@ -85,35 +85,35 @@ public class Cloud : MonoBehaviour
 			}
 			if (this.loaded && GameManager.allowEntityMovement)
 			{
-				bool flag = false;
+				bool braking = false;
 				// Offset from camera centre; travelRange is the orthographic half-height, used
 				// here as the horizontal turn limit.
-				float num = base.transform.position.x - this.cam.transform.position.x;
-				// Within 2 units of the edge it is heading to, brake at 15 per second; flag stops
+				float offset = base.transform.position.x - this.cam.transform.position.x;
+				// Within 2 units of the edge it is heading to, brake at 15 per second; braking stops
 				// the cruise step below from undoing the braking this frame.
-				if (this.dir == -1 && num < -this.travelRange + 2f)
+				if (this.dir == -1 && offset < -this.travelRange + 2f)
 				{
 					this.vel -= 15f * Time.deltaTime;
-					flag = true;
+					braking = true;
 				}
-				else if (this.dir == 1 && num > this.travelRange - 2f)
+				else if (this.dir == 1 && offset > this.travelRange - 2f)
 				{
 					this.vel -= 15f * Time.deltaTime;
-					flag = true;
+					braking = true;
 				}
 				// Speed never drops below 1, so the cloud always reaches the edge and turns.
 				this.vel = Mathf.Max(1f, this.vel);
-				base.transform.position += this.vel * Time.deltaTime * (float)this.dir * Vector3.right;
-				float num2 = 8f;
+				base.transform.position += this.vel * Time.deltaTime * this.dir * Vector3.right;
+				float cruiseSpeed = 8f;
 				// Past the edge, reverse and gain 10 per second; returning skips the pull back
 				// toward cruise speed 8.
-				if (num > this.travelRange)
+				if (offset > this.travelRange)
 				{
 					this.dir = -1;
 					this.vel += 10f * Time.deltaTime;
 					return;
 				}
-				if (num < -this.travelRange)
+				if (offset < -this.travelRange)
 				{
 					this.dir = 1;
 					this.vel += 10f * Time.deltaTime;
@@ -121,16 +121,16 @@ public class Cloud : MonoBehaviour
 				}
 				// Otherwise ease back to 8: down at 10 per second, clamped to 8, or up at 15 per
 				// second.
-				if (this.vel > num2)
+				if (this.vel > cruiseSpeed)
 				{
 					this.vel -= 10f * Time.deltaTime;
-					if (this.vel < num2)
+					if (this.vel < cruiseSpeed)
 					{
-						this.vel = num2;
+						this.vel = cruiseSpeed;
 						return;
 					}
 				}
-				else if (this.vel < num2 && !flag)
+				else if (this.vel < cruiseSpeed && !braking)
 				{
 					this.vel += 15f * Time.deltaTime;
 				}
@@ -153,10 +153,10 @@ public class Cloud : MonoBehaviour
 				// pointing at a destroyed object.
 				if (this.rider != null)
 				{
-					PlayerBehavior component = this.rider.GetComponent<PlayerBehavior>();
-					if (component != null)
+					PlayerBehavior player = this.rider.GetComponent<PlayerBehavior>();
+					if (player != null)
 					{
-						component.vehicle = null;
+						player.vehicle = null;
 					}
 				}
 				global::UnityEngine.Object.Destroy(base.gameObject);
@@ -174,14 +174,14 @@ public class Cloud : MonoBehaviour
 
 	private void OnCollisionStay2D(Collision2D collision)
 	{
-		GameObject gameObject = collision.gameObject;
-		PlayerBehavior component = gameObject.GetComponent<PlayerBehavior>();
+		GameObject other = collision.gameObject;
+		PlayerBehavior player = other.GetComponent<PlayerBehavior>();
 		// Boards only when free, the player has no vehicle, stands above the cloud, and is falling
 		// or has no Rigidbody2D.
-		if (this.rider == null && component != null && component.vehicle == null && gameObject.transform.position.y > base.transform.position.y && (gameObject.GetComponent<Rigidbody2D>() == null || gameObject.GetComponent<Rigidbody2D>().velocity.y < 0f))
+		if (this.rider == null && player != null && player.vehicle == null && other.transform.position.y > base.transform.position.y && (other.GetComponent<Rigidbody2D>() == null || other.GetComponent<Rigidbody2D>().velocity.y < 0f))
 		{
-			this.rider = gameObject;
-			component.vehicle = base.gameObject;
+			this.rider = other;
+			player.vehicle = base.gameObject;
 		}
 	}
 

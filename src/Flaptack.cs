@@ -84,28 +84,28 @@ public class Flaptack : EntityController {
         if (collider.gameObject.layer == 4)
             EnterWater(true);
         if (this.alive) {
-            GameObject obj = collider.gameObject;
-            if (obj.tag == "Player") {
+            GameObject other = collider.gameObject;
+            if (other.tag == "Player") {
                 // A stomp kills it only in PAUSED or a POD_STATE numbered after it. Earlier,
                 // contact damages the player unless the player is riding Yoshi.
-                if (metadata[0] >= (int)POD_STATE.PAUSED && IsStompedBy(obj)) {
-                    if (obj.GetComponent<PlayerBehavior>().mount == "Yoshi")
-                        StompedByYoshi(obj.GetComponent<PlayerBehavior>(), true);
+                if (metadata[0] >= (int)POD_STATE.PAUSED && IsStompedBy(other)) {
+                    if (other.GetComponent<PlayerBehavior>().mount == "Yoshi")
+                        StompedByYoshi(other.GetComponent<PlayerBehavior>(), true);
                     else
-                        StompedBy(obj.GetComponent<PlayerBehavior>());
+                        StompedBy(other.GetComponent<PlayerBehavior>());
                     DropTimers();
                     this.Die();
-                } else if (IsStompedBy(obj) && obj.GetComponent<PlayerBehavior>().mount == "Yoshi")
-                    StompedByYoshi(obj.GetComponent<PlayerBehavior>(), false);
+                } else if (IsStompedBy(other) && other.GetComponent<PlayerBehavior>().mount == "Yoshi")
+                    StompedByYoshi(other.GetComponent<PlayerBehavior>(), false);
                 else
-                    obj.GetComponent<PlayerBehavior>().TakeDamage();
+                    other.GetComponent<PlayerBehavior>().TakeDamage();
             }
             // Touching another entity kills that entity unless it is immune to projectiles. This
             // check wins over the landing check below.
-            if (obj.tag == "Entity" && loaded && this.tag == "Entity") {
-                EntityController enentry = obj.GetComponent<EntityController>();
-                if (!enentry.immuneToProjectiles) {
-                    enentry.Kill();
+            if (other.tag == "Entity" && loaded && this.tag == "Entity") {
+                EntityController entity = other.GetComponent<EntityController>();
+                if (!entity.immuneToProjectiles) {
+                    entity.Kill();
                     return;
                 }
             } else if (metadata[0] == (int)POD_STATE.DIVING && groundCast && collider.gameObject.layer == LayerMask.NameToLayer("Ground")) {

@@ -29,7 +29,7 @@ public class Geyser : MonoBehaviour
         // 10 and baseHeight 2 gives i = 2 to 9, which is 8 copies.
         for (int i = 2; i < Mathf.CeilToInt(height) + 2 - baseHeight; i++)
         {
-            GameObject colSprite = Instantiate(sprites[1], this.transform.position + (float)i * Vector3.down, Quaternion.identity);
+            GameObject colSprite = Instantiate(sprites[1], this.transform.position + i * Vector3.down, Quaternion.identity);
             sprites.Add(colSprite);
             colSprite.transform.SetParent(this.transform);
         }

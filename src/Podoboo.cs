@@ -6,13 +6,13 @@ using UnityEngine;
 /// </summary>
 public class Podoboo : EntityController {
     private Vector2 savedVel;
-    private bool hitL,
+    private bool hitBefore,
         pActive;
     private int reset;
 
     protected override void Start() {
         base.Start();
-        hitL = false;
+        hitBefore = false;
         pActive = true;
     }
 
@@ -39,10 +39,10 @@ public class Podoboo : EntityController {
         if (collider.gameObject.layer == 4)
             EnterWater(true);
         if (this.alive) {
-            GameObject obj = collider.gameObject;
-            if (obj.tag == "Player") {
+            GameObject other = collider.gameObject;
+            if (other.tag == "Player") {
                 if ((this.tag == "Entity" || this.tag == "KO")) {
-                    if (obj.GetComponent<PlayerBehavior>().invincibility > 0f) {
+                    if (other.GetComponent<PlayerBehavior>().invincibility > 0f) {
                         EnableMovement(false);
                         FindObjectOfType<AudioManager>().PlaySound("Knock");
                         DropTimers();
@@ -50,7 +50,7 @@ public class Podoboo : EntityController {
                         return;
                     }
                 }
-                obj.GetComponent<PlayerBehavior>().TakeDamage();
+                other.GetComponent<PlayerBehavior>().TakeDamage();
             }
         }
     }
@@ -73,8 +73,8 @@ public class Podoboo : EntityController {
         if (reset > 0)
             reset = 6;
         else {
-            if (!hitL) {
-                hitL = true;
+            if (!hitBefore) {
+                hitBefore = true;
                 // Only the first hit saves a velocity: the negated falling velocity. Every later
                 // jump reuses it.
                 savedVel = -rb.velocity;

@@ -11,17 +11,17 @@ public class SpikeTop : EntityController {
     protected override void Start() {
         base.Start();
         turning = false;
-        float lightAngle = transform.rotation.eulerAngles.z;
+        float angle = transform.rotation.eulerAngles.z;
         // references are shown only while the rotation is exactly 0.
-        foreach (GameObject obj in references)
-            obj.SetActive(lightAngle == 0f);
+        foreach (GameObject reference in references)
+            reference.SetActive(angle == 0f);
     }
 
     protected override void Update() {
         if (GameManager.allowEntityMovement && alive && loaded) {
             animator.speed = 1f;
             timer += Time.deltaTime;
-            float theta = 0.017453292f * transform.rotation.eulerAngles.z;
+            float theta = Mathf.Deg2Rad * transform.rotation.eulerAngles.z;
             bool onGround = true;
             // Ground is probed 0.8 units along local down, first from wallCheck[1], then from
             // wallCheck[0]. If both miss, it is treated as airborne.
@@ -131,7 +131,7 @@ public class SpikeTop : EntityController {
                             );
 
                             if (hitForward.collider != null) {
-                                transform.position += 0.25f * (Vector3)new Vector2(rb.velocity.x, rb.velocity.y).normalized;
+                                transform.position += 0.25f * (Vector3)rb.velocity.normalized;
                                 StartCoroutine(Turn(90f * Mathf.Sign(transform.localScale.x)));
                             } else if (edgeAction == EdgeAction.Turn) {
                                 Flip();
@@ -170,8 +170,8 @@ public class SpikeTop : EntityController {
     private IEnumerator Turn(float delta) {
         float saveY = transform.rotation.eulerAngles.z;
         rb.velocity = Vector2.zero;
-        foreach (GameObject obj in references)
-            obj.SetActive(Mathf.RoundToInt(saveY + delta) % 360 == 0);
+        foreach (GameObject reference in references)
+            reference.SetActive(Mathf.RoundToInt(saveY + delta) % 360 == 0);
         turning = true;
         for (int i = 1; i <= 30; i++) {
             transform.rotation = Quaternion.Euler(0f, 0f, saveY + delta * (i / 30f));

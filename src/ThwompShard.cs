@@ -27,33 +27,33 @@ public class ThwompShard : EntityController {
         if (collider.gameObject.layer == 4)
             EnterWater(true);
         if (alive) {
-            GameObject obj = collider.gameObject;
-            if (obj.tag == "Player") {
+            GameObject other = collider.gameObject;
+            if (other.tag == "Player") {
                 // An invincible player shatters it before metadata is checked.
-                if (obj.GetComponent<PlayerBehavior>().invincibility > 0f) {
+                if (other.GetComponent<PlayerBehavior>().invincibility > 0f) {
                     EnableMovement(false);
                     FindObjectOfType<AudioManager>().PlaySound("Break");
                     DropTimers();
                     StartCoroutine(DieAfterTime());
                     return;
                 } else if (metadata[0] == 0f) {
-                    if (IsStompedBy(obj) && obj.GetComponent<PlayerBehavior>().mount == "Yoshi") {
-                        StompedByYoshi(obj.GetComponent<PlayerBehavior>(), true);
+                    if (IsStompedBy(other) && other.GetComponent<PlayerBehavior>().mount == "Yoshi") {
+                        StompedByYoshi(other.GetComponent<PlayerBehavior>(), true);
                         return;
                     }
-                    obj.GetComponent<PlayerBehavior>().TakeDamage();
+                    other.GetComponent<PlayerBehavior>().TakeDamage();
                     return;
                 }
                 // Here metadata[0] is non-zero, so touching the player counts as a parry.
                 StartCoroutine(Parried());
                 return;
-            } else if (obj.tag == "PlayerProjectile" || obj.tag == "PlayerMelee") {
+            } else if (other.tag == "PlayerProjectile" || other.tag == "PlayerMelee") {
                 StartCoroutine(Parried());
                 return;
-            } else if (obj.layer == 6) {
+            } else if (other.layer == 6) {
                 FindObjectOfType<AudioManager>().PlaySound("Break");
                 StartCoroutine(DieAfterTime());
-            } else if (boss != null && obj == boss.gameObject) {
+            } else if (boss != null && other == boss.gameObject) {
                 FindObjectOfType<AudioManager>().PlaySound("Break");
                 StartCoroutine(DieAfterTime());
             }
