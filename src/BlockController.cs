@@ -152,10 +152,10 @@ public class BlockController : MonoBehaviour
                                     childOutputType = 1;
                                 } else {
                                     AudioManager.instance.PlaySound("Output");
-                                    EntityController eee = item.GetComponent<EntityController>();
+                                    EntityController itemEntity = item.GetComponent<EntityController>();
                                     // Only these entity names rise slowly out of the block;
                                     // anything else is treated as a coin and moves fast.
-                                    if (eee != null && (eee.entityName == "Powerup" || eee.entityName == "1up" || eee.entityName == "Starman")) {
+                                    if (itemEntity != null && (itemEntity.entityName == "Powerup" || itemEntity.entityName == "1up" || itemEntity.entityName == "Starman")) {
                                         //powerups: fully displayed on init
                                         childOutputType = 1;
                                     } else {
@@ -313,20 +313,20 @@ public class BlockController : MonoBehaviour
                 }
             }
         } else if ((blockName == "PSwitch" || blockName == "?Switch") && metadata[0] >= 0){
-            BoxCollider2D mgcollider = m.GetComponent<BoxCollider2D>(); if (mgcollider == null) {return;}
-            Vector2 mgsize = mgcollider.size;
-            PlayerBehavior mgpb = m.gameObject.GetComponent<PlayerBehavior>();
-            if (mgpb != null) {
+            BoxCollider2D box = m.GetComponent<BoxCollider2D>(); if (box == null) {return;}
+            Vector2 size = box.size;
+            PlayerBehavior player = m.gameObject.GetComponent<PlayerBehavior>();
+            if (player != null) {
                 // For a player, the BoxCollider2D height is replaced by a fixed height: 1, or 0.75
                 // when powerup is 9.
-                mgsize.y = 1; //super mushroom default
-                if (mgpb.powerup == 9) {mgsize.y = 0.75f;}
+                size.y = 1; //super mushroom default
+                if (player.powerup == 9) {size.y = 0.75f;}
             }
             // The switch fires only when pressed from above while overlapping horizontally, with a
             // 1/16 unit tolerance.
             if ((m.tag == "KO" || m.tag == "Player") && 
-                (m.transform.position.y - transform.position.y >= mgsize.y - transform.localScale.y + 1f - 0.0625f &&
-                    Mathf.Abs(m.transform.position.x - transform.position.x) < (transform.localScale.x + mgsize.x)/2f - 0.01f)) {
+                (m.transform.position.y - transform.position.y >= size.y - transform.localScale.y + 1f - 0.0625f &&
+                    Mathf.Abs(m.transform.position.x - transform.position.x) < (transform.localScale.x + size.x)/2f - 0.01f)) {
                 StartCoroutine(PSwitchHit());
             }
         } else if (m.tag == "Player") {
@@ -633,17 +633,17 @@ public class BlockController : MonoBehaviour
             // metadata[0] is set to 0 so the guards on metadata[0] >= 0 are no longer enough to
             // stop it while active; it goes back to 1 on re-arm.
             metadata[0] = 0; //Can't be triggered solongas it's "active"
-            foreach (GameObject bruh in references) {
-                BlockController bc = bruh.GetComponent<BlockController>();
+            foreach (GameObject target in references) {
+                BlockController bc = target.GetComponent<BlockController>();
                 if (bc != null && bc.breakable){
                     //break
                     bc.BreakBlock();
                 } else {
-                    EntityController ec = bruh.GetComponent<EntityController>();
+                    EntityController ec = target.GetComponent<EntityController>();
                     if (ec != null){
                         ec.Die();
                     } else {
-                        Destroy(bruh);
+                        Destroy(target);
                     }
                 }
             }

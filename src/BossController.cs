@@ -22,7 +22,7 @@ public class BossController : EntityController
     /// </summary>
     private string state;
     private float stateData;        // Varies depending on state, see Update()
-    private bool bd;                // Only used by some character Types
+    private bool landed;                // Only used by some character Types
 
     float shotCounter;
     float shotAngle;                // For shooting
@@ -41,7 +41,7 @@ public class BossController : EntityController
         btimer = 0;
         projDamage = 0;
         storedVel = vel;
-        bd = false;
+        landed = false;
     }
 
     // Update is called once per frame
@@ -58,9 +58,9 @@ public class BossController : EntityController
             if (state == "idle") {
                 animator.SetInteger("State", 0);
                 TargetPlayer();
-                // Morton hops up to three times on landing, then jumps for a ground pound; bd is
+                // Morton hops up to three times on landing, then jumps for a ground pound; landed is
                 // set when he touches ground.
-                if (entityName == "Morton" && btimer > 0.6f && bd) {
+                if (entityName == "Morton" && btimer > 0.6f && landed) {
                     if (stateData >= 3) {
                         btimer = 0f;
                         vel = 0;
@@ -70,7 +70,7 @@ public class BossController : EntityController
                         stateData++;
                         rb.velocity = new Vector2(rb.velocity.x, 16);
                         vel = (Random.Range(0f, 1f) > 0.45f) ? storedVel : -storedVel;
-                        bd = false;
+                        landed = false;
                     }
                 } else if (btimer > 6) {
                     vel = 0;
@@ -130,7 +130,7 @@ public class BossController : EntityController
 
                         // Also enable jumping for Morton's resulting state
                         if (entityName == "Morton") {
-                            bd = true;
+                            landed = true;
                             vel = 0;
                         } else {
                         vel = storedVel;
@@ -165,7 +165,7 @@ public class BossController : EntityController
 
                         // Also enable jumping for Morton's resulting state
                         if (entityName == "Morton") {
-                            bd = true;
+                            landed = true;
                             vel = 0;
                             state = "jump";
                         } else {
@@ -183,7 +183,7 @@ public class BossController : EntityController
             } else if (state == "jump") {
                 animator.SetInteger("State", 3);
                 if (stateData == 0) {
-                    bd = false;
+                    landed = false;
                     // Upward speed falls from 25 to 6 over the first 0.5 s, then he hangs with no
                     // gravity until 0.8 s and falls at gravity scale 19.
                     rb.velocity = Vector2.up * (25 - 38 * btimer);
@@ -196,9 +196,9 @@ public class BossController : EntityController
                         stateData = 2;
                 } else if (stateData == 2) {
                     rb.gravityScale = 19;
-                    // bd is set again by OnCollisionEnter2D on landing, and the ground pound then
-                    // sends two projectiles in opposite directions.
-                    if (bd) {
+                    // landed is set again by OnCollisionEnter2D on landing, and the ground pound
+                    // then sends two projectiles in opposite directions.
+                    if (landed) {
                         state = "groundPound";
                         btimer = 0;
                         stateData = 0;
@@ -232,7 +232,7 @@ public class BossController : EntityController
             // than 0.1.
             if (collider.gameObject.layer == 6 && rb.velocity.y <= 0.1f) {
                 if (entityName == "Morton") {
-                    bd = true;
+                    landed = true;
                     if (state == "idle") {
                         vel = 0;
                         btimer = 0f;

@@ -62,8 +62,7 @@ public class CollectableController : MonoBehaviour
 
     void OnCollisionEnter2D(Collision2D collider)
     {
-        GameObject gameObject = collider.gameObject;
-        CheckCollected(gameObject);
+        CheckCollected(collider.gameObject);
     }
 
     public void CheckCollected(GameObject o)
@@ -171,17 +170,17 @@ public class CollectableController : MonoBehaviour
                     // static count is reset to 0 when a manager is touched, so pitches needs an
                     // entry for every note taken since then.
                     CollectionTimerManager[] managers = FindObjectsOfType<CollectionTimerManager>();
-                    string[] facets = null;
+                    string[] pitches = null;
                     foreach (CollectionTimerManager manager in managers)
                     {
                         if (manager.pitches.Length > 0)
                         {
-                            facets = manager.pitches;
+                            pitches = manager.pitches;
                         }
                     }
-                    if (facets != null)
+                    if (pitches != null)
                     {
-                        AudioManager.instance.PlaySound("Note", Music.stringToPitchShift(facets[CollectionTimerManager.count]));
+                        AudioManager.instance.PlaySound("Note", Music.stringToPitchShift(pitches[CollectionTimerManager.count]));
                     }
                     CollectionTimerManager.count++;
                     

@@ -709,15 +709,15 @@ public class EntityController : MonoBehaviour {
         }
     }
 
-    protected virtual void OrientToPlayer(bool c) {
+    protected virtual void OrientToPlayer(bool turnVel) {
         Vector3 targetDir = GetClosestPlayer();
         if (targetDir.x <= 0 && transform.localScale.x < 0) {
             Flip();
-            if (c) vel *= -1;
+            if (turnVel) vel *= -1;
         }
         else if (targetDir.x >= 0 && transform.localScale.x > 0) {
             Flip();
-            if (c) vel *= -1;
+            if (turnVel) vel *= -1;
         }
     }
 
@@ -956,11 +956,11 @@ public class EntityController : MonoBehaviour {
                     }
                     else if (metadata[0] < 9.80f) {
                         AudioManager.instance.PlaySound("Knock");
-                        GameObject drop = Instantiate(references[0], transform.position, new Quaternion(0,0,0,0));
-                        float velMag = Mathf.Abs(drop.GetComponent<EntityController>().vel);
-                        drop.GetComponent<EntityController>().vel = g.transform.position.x < transform.position.x ? velMag : -velMag;
-                        drop.GetComponent<EntityController>().metadata[0] = 0.5f;
-                        drop.GetComponent<ThemeApplier>().ApplyTheme(GetComponent<ThemeApplier>().thisZone);
+                        GameObject shell = Instantiate(references[0], transform.position, new Quaternion(0,0,0,0));
+                        float velMag = Mathf.Abs(shell.GetComponent<EntityController>().vel);
+                        shell.GetComponent<EntityController>().vel = g.transform.position.x < transform.position.x ? velMag : -velMag;
+                        shell.GetComponent<EntityController>().metadata[0] = 0.5f;
+                        shell.GetComponent<ThemeApplier>().ApplyTheme(GetComponent<ThemeApplier>().thisZone);
                         alive = false;
                         Destroy(gameObject);
                     }
@@ -979,12 +979,12 @@ public class EntityController : MonoBehaviour {
                         }
                         else {
                             StompedBy(g.GetComponent<PlayerBehavior>());
-                            GameObject drop = Instantiate(references[0], transform.position, new Quaternion(0,0,0,0));
+                            GameObject koopa = Instantiate(references[0], transform.position, new Quaternion(0,0,0,0));
                             // |x|/x gives the sign of the paratroopa's speed, so the dropped koopa
                             // keeps walking the same way. A zero vel yields NaN.
-                            drop.GetComponent<EntityController>().vel = Mathf.Abs(drop.GetComponent<EntityController>().vel)*Mathf.Abs(vel)/vel;
-                            drop.transform.localScale = transform.localScale;
-                            drop.GetComponent<ThemeApplier>().ApplyTheme(GetComponent<ThemeApplier>().thisZone);
+                            koopa.GetComponent<EntityController>().vel = Mathf.Abs(koopa.GetComponent<EntityController>().vel)*Mathf.Abs(vel)/vel;
+                            koopa.transform.localScale = transform.localScale;
+                            koopa.GetComponent<ThemeApplier>().ApplyTheme(GetComponent<ThemeApplier>().thisZone);
                             Destroy(gameObject);
                         }
                         alive = false;
@@ -1006,9 +1006,9 @@ public class EntityController : MonoBehaviour {
                         }
                         else {
                             StompedBy(g.GetComponent<PlayerBehavior>());
-                            GameObject drop = Instantiate(references[0], transform.position, transform.rotation);
-                            drop.GetComponent<EntityController>().metadata[0] = 10;
-                            drop.GetComponent<ThemeApplier>().ApplyTheme(GetComponent<ThemeApplier>().thisZone);
+                            GameObject koopa = Instantiate(references[0], transform.position, transform.rotation);
+                            koopa.GetComponent<EntityController>().metadata[0] = 10;
+                            koopa.GetComponent<ThemeApplier>().ApplyTheme(GetComponent<ThemeApplier>().thisZone);
                             alive = false;
                             Destroy(gameObject);
                         }
@@ -1123,12 +1123,12 @@ public class EntityController : MonoBehaviour {
                     rb.gravityScale = 3.5f;
                 }
                 else if (entityName == "SpinyEgg") {
-                    GameObject drop = Instantiate(references[0], transform.position, Quaternion.identity);
-                    drop.GetComponent<EntityController>().vel = -(drop.GetComponent<EntityController>().vel*vel/Mathf.Abs(vel));
-                    if (drop.GetComponent<EntityController>().vel > 0) {
-                        drop.GetComponent<EntityController>().Flip();
+                    GameObject spiny = Instantiate(references[0], transform.position, Quaternion.identity);
+                    spiny.GetComponent<EntityController>().vel = -(spiny.GetComponent<EntityController>().vel*vel/Mathf.Abs(vel));
+                    if (spiny.GetComponent<EntityController>().vel > 0) {
+                        spiny.GetComponent<EntityController>().Flip();
                     }
-                    drop.GetComponent<ThemeApplier>().ApplyTheme(GetComponent<ThemeApplier>().thisZone);
+                    spiny.GetComponent<ThemeApplier>().ApplyTheme(GetComponent<ThemeApplier>().thisZone);
                     Kill();
                 }
                 if (edgeAction == EdgeAction.Jump && animator.GetInteger("State") == 3) {
@@ -1384,9 +1384,9 @@ public class EntityController : MonoBehaviour {
         }
     }
 
-    protected void EnableMovement(bool m) {
+    protected void EnableMovement(bool enable) {
         if (rb == null) return;
-        if (m) {
+        if (enable) {
             rb.constraints = RigidbodyConstraints2D.FreezeRotation;
             if (animator != null) animator.speed = 1f;
         }
@@ -1443,10 +1443,10 @@ public class EntityController : MonoBehaviour {
             if (alive && loaded && GameManager.allowEntityMovement) {
                 animator.SetBool("Throw", true);
                 yield return new WaitForSeconds(0.2f);
-                GameObject drop = Instantiate(references[0], transform.position + Vector3.up, transform.rotation);
-                drop.tag = "EnemyProjectile";
-                drop.transform.localScale = transform.localScale;
-                EntityController ec = drop.GetComponent<EntityController>();
+                GameObject projectile = Instantiate(references[0], transform.position + Vector3.up, transform.rotation);
+                projectile.tag = "EnemyProjectile";
+                projectile.transform.localScale = transform.localScale;
+                EntityController ec = projectile.GetComponent<EntityController>();
                 if (ec != null) {
                     // The projectile's speed sign is the opposite of the bro's x scale sign.
                     ec.vel *= -transform.localScale.x/Mathf.Abs(transform.localScale.x);

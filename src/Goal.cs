@@ -27,7 +27,7 @@ public class Goal : MonoBehaviour
     private List<RuntimeAnimatorController> animations;
     [HideInInspector]
     public bool spinning;
-    private float metadata;
+    private float cycleTime;
 
     // Start is called before the first frame update
     void Start()
@@ -36,11 +36,11 @@ public class Goal : MonoBehaviour
 
         sprites = new List<Sprite>();
         animations = new List<RuntimeAnimatorController>();
-        foreach (ThemeApplier appliers in themeAppliers)
+        foreach (ThemeApplier applier in themeAppliers)
         {
             // One sprite and animation per ThemeApplier, themed by the first SubareaZone found.
-            sprites.Add(appliers.GetThemeSprite(FindObjectOfType<SubareaZone>()));
-            animations.Add(appliers.GetThemeAnimation(FindObjectOfType<SubareaZone>()));
+            sprites.Add(applier.GetThemeSprite(FindObjectOfType<SubareaZone>()));
+            animations.Add(applier.GetThemeAnimation(FindObjectOfType<SubareaZone>()));
         }
 
         if (flag != null && GameManager.gamestyle == "SMAS")
@@ -88,11 +88,11 @@ public class Goal : MonoBehaviour
         }
         else if (type == GoalType.Card && flag != null && !spinning)
         {
-            metadata += Time.deltaTime;
-            // metadata stays in [0, 0.8), so the index runs 0 to 3 with each face shown for 0.2 s.
+            cycleTime += Time.deltaTime;
+            // cycleTime stays in [0, 0.8), so the index runs 0 to 3 with each face shown for 0.2 s.
             // At least 4 sprites are needed.
-            metadata %= 0.8f;
-            flag.GetComponent<SpriteRenderer>().sprite = sprites[(int)(metadata * 5f)];
+            cycleTime %= 0.8f;
+            flag.GetComponent<SpriteRenderer>().sprite = sprites[(int)(cycleTime * 5f)];
         }
         else if (type == GoalType.Wand)
         {
@@ -127,7 +127,7 @@ public class Goal : MonoBehaviour
 
             // Uses the same index as the face on show, so the card animates the face it was hit
             // on.
-            flag.GetComponent<Animator>().runtimeAnimatorController = animations[(int)(metadata * 5f)];
+            flag.GetComponent<Animator>().runtimeAnimatorController = animations[(int)(cycleTime * 5f)];
             flag.GetComponent<Rigidbody2D>().velocity = Vector2.up * 10f;
         }
     }

@@ -101,8 +101,8 @@ public class InputController : MonoBehaviour
             }
 
             //Bulk list of all not-included inputs
-            string[] extrinputs = new string[] { "a", "b", "c", "d", "e", "f", "g", "h", "i", "j", "k", "l", "m", "n", "o", "p", "q", "r", "s", "t", "u", "v", "w", "x", "y", "z", "up", "down", "left", "right", "space", "enter", ",", ".", "/", ";", "tab", "left alt", "right alt", "left ctrl", "right ctrl", "escape", "-", "=", "left shift", "right shift" };
-            foreach (string s in extrinputs)
+            string[] extraInputs = new string[] { "a", "b", "c", "d", "e", "f", "g", "h", "i", "j", "k", "l", "m", "n", "o", "p", "q", "r", "s", "t", "u", "v", "w", "x", "y", "z", "up", "down", "left", "right", "space", "enter", ",", ".", "/", ";", "tab", "left alt", "right alt", "left ctrl", "right ctrl", "escape", "-", "=", "left shift", "right shift" };
+            foreach (string s in extraInputs)
             {
                 // This adds to a static list and only runs once, guarded by initiated, so it never
                 // collects duplicates.
@@ -149,16 +149,16 @@ public class InputController : MonoBehaviour
     /// The inverse of the Split('_') load; an empty list is saved as "", which later loads back as
     /// a single empty slot.
     /// </summary>
-    void SaveInputs(List<string> st, string loc)
+    void SaveInputs(List<string> inputs, string key)
     {
         string compress = "";
-        foreach (string s in st)
+        foreach (string s in inputs)
         {
             if (compress.Length > 0)
                 compress += "_";
             compress += s;
         }
-        PlayerPrefs.SetString(loc, compress);
+        PlayerPrefs.SetString(key, compress);
     }
 
     static int maxMappableButtonInput = 0;
@@ -190,13 +190,13 @@ public class InputController : MonoBehaviour
         if (changeMapping != Vector2.left)
         {
             //Checks for Input.GetKeyDown results corresponding to allMappableInputs
-            foreach (string inp in allMappableInputs)
+            foreach (string key in allMappableInputs)
             {
                 // The first match wins. AddNewMapping resets changeMapping, so any later input in
                 // this frame binds nothing.
-                if (Input.GetKeyDown(inp))
+                if (Input.GetKeyDown(key))
                 {
-                    AddNewMapping(inp);
+                    AddNewMapping(key);
                     break;
                 }
             }
@@ -567,10 +567,10 @@ public class InputController : MonoBehaviour
     }
 
     //Handle axis inputs
-    static bool GetButtonDownCase(List<string> L)
+    static bool GetButtonDownCase(List<string> inputs)
     {
         //CHECK INPUTS
-        foreach (string s in L)
+        foreach (string s in inputs)
         {
             // Axis bindings follow the "+Axis N" pattern; N is parsed from index 6 and must be
             // within 1..maxMappableAxisInput or indexing throws.
@@ -595,10 +595,10 @@ public class InputController : MonoBehaviour
         }
         return false;
     }
-    static bool GetButtonCase(List<string> L)
+    static bool GetButtonCase(List<string> inputs)
     {
         //CHECK INPUTS
-        foreach (string s in L)
+        foreach (string s in inputs)
         {
             if (s.Length > 6 && s.Substring(1, 4) == "Axis")
             {

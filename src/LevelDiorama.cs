@@ -47,12 +47,12 @@ public class LevelDiorama : MonoBehaviour
     /// <summary>
     /// Unknown level ids are skipped. Any listed level in the given status destroys the object.
     /// </summary>
-    void CheckDeactivator(string[] L, Level.Status status) {
-        foreach (string i in L) {
+    void CheckDeactivator(string[] levelIds, Level.Status status) {
+        foreach (string id in levelIds) {
             Level queriedLevel = null;
-            foreach (Level L2 in LevelManager.levels) {
-                if (L2.id == i) {
-                    queriedLevel = L2;
+            foreach (Level level in LevelManager.levels) {
+                if (level.id == id) {
+                    queriedLevel = level;
                     break;
                 }
             }
@@ -66,12 +66,12 @@ public class LevelDiorama : MonoBehaviour
     /// <summary>
     /// Any listed level that is neither Locked nor ReqMoons removes the object.
     /// </summary>
-    void MoonBlockers(string[] L) {
-        foreach (string i in L) {
+    void MoonBlockers(string[] levelIds) {
+        foreach (string id in levelIds) {
             Level queriedLevel = null;
-            foreach (Level L2 in LevelManager.levels) {
-                if (L2.id == i) {
-                    queriedLevel = L2;
+            foreach (Level level in LevelManager.levels) {
+                if (level.id == id) {
+                    queriedLevel = level;
                     break;
                 }
             }
@@ -89,17 +89,17 @@ public class LevelDiorama : MonoBehaviour
     /// behaviour or physics.
     /// </summary>
     void DisableChildren() {
-        foreach (EntityController i in GetComponentsInChildren<EntityController>()) {
-            Destroy(i);
+        foreach (EntityController entity in GetComponentsInChildren<EntityController>()) {
+            Destroy(entity);
         }
-        foreach (CollectableController i in GetComponentsInChildren<CollectableController>()) {
-            Destroy(i);
+        foreach (CollectableController collectable in GetComponentsInChildren<CollectableController>()) {
+            Destroy(collectable);
         }
-        foreach (BlockController i in GetComponentsInChildren<BlockController>()) {
-            Destroy(i);
+        foreach (BlockController block in GetComponentsInChildren<BlockController>()) {
+            Destroy(block);
         }
-        foreach (Rigidbody2D i in GetComponentsInChildren<Rigidbody2D>()) {
-            Destroy(i);
+        foreach (Rigidbody2D body in GetComponentsInChildren<Rigidbody2D>()) {
+            Destroy(body);
         }
     }
 

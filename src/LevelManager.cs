@@ -58,7 +58,7 @@ public class LevelManager : MonoBehaviour
             levelsToSave = new int[highestLevelID + 1];
 
             //Saves level index to object array
-            int c = 0;
+            int index = 0;
             foreach (Level l in levels)
             {
                 // This resets the moons array to all false on first load only.
@@ -68,9 +68,9 @@ public class LevelManager : MonoBehaviour
 
                 if (l.numericID >= 0)
                 {
-                    levelsToSave[l.numericID] = c;
+                    levelsToSave[l.numericID] = index;
                 }
-                c++;
+                index++;
             }
         }
 

@@ -35,11 +35,11 @@ public class MakerManager : MonoBehaviour
         Chunk chunk = null;
         // Chunk does not override equality, so the set compares by reference and a lookup by
         // chunkPos needs this scan.
-        foreach (Chunk chunk2 in chunks)
+        foreach (Chunk existing in chunks)
         {
-            if (chunk2.chunkPos == chunkPos)
+            if (existing.chunkPos == chunkPos)
             {
-                chunk = chunk2;
+                chunk = existing;
                 break;
             }
         }

@@ -28,14 +28,14 @@ public class SceneFader : MonoBehaviour
 	}
 
 
-	public void FadeTo(string S)
+	public void FadeTo(string sceneName)
 	{
-		StartCoroutine(FadeOut(S, ""));
+		StartCoroutine(FadeOut(sceneName, ""));
 	}
 
-	public void FadeToFromDeath(string S)
+	public void FadeToFromDeath(string sceneName)
 	{
-		StartCoroutine(FadeOut(S, "death"));
+		StartCoroutine(FadeOut(sceneName, "death"));
 	}
 
 	public void Transition(bool dir)
@@ -97,7 +97,7 @@ public class SceneFader : MonoBehaviour
 		image.enabled = false;
 	}
 
-	IEnumerator FadeOut(string S, string K)
+	IEnumerator FadeOut(string sceneName, string cause)
 	{
 		image.enabled = true;
 		float t = 0f;
@@ -110,7 +110,7 @@ public class SceneFader : MonoBehaviour
 			yield return 0;
 		}
 
-		if (K == "death")
+		if (cause == "death")
 		{
 			if (GameManager.gamemode == "level" || GameManager.gamemode == "temple")
 			{
@@ -131,10 +131,10 @@ public class SceneFader : MonoBehaviour
 			}
 		}
 
-		SceneManager.LoadScene(S);
+		SceneManager.LoadScene(sceneName);
 		// LoadScene finishes on the next frame, so movement is re-enabled before the new scene
 		// runs.
-		if (K == "death")
+		if (cause == "death")
 			GameManager.allowEntityMovement = true;
 	}
 }

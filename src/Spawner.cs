@@ -15,7 +15,7 @@ public class Spawner : MonoBehaviour
     public GameObject child;
     public string sound;
     public bool alwaysLoaded;
-    private GameObject escort;
+    private GameObject spawned;
     float time = 0;
     bool loaded;
     bool playerInPlace;
@@ -106,26 +106,26 @@ public class Spawner : MonoBehaviour
 
     void Spawn()
     {
-        escort = Instantiate(spawn, transform.position + spawnPos + outputDir, transform.rotation);
-        EntityController par = escort.GetComponent<EntityController>();
-        if (par != null)
+        spawned = Instantiate(spawn, transform.position + spawnPos + outputDir, transform.rotation);
+        EntityController entity = spawned.GetComponent<EntityController>();
+        if (entity != null)
         {
             // For rightward output, the entity is mirrored: its scale x and vel are both negated.
             if (outputDir.x > 0)
             {
-                Vector3 escScale = escort.transform.localScale;
-                escort.transform.localScale = new Vector3(-escScale.x, escScale.y, escScale.z);
-                par.vel *= -1;
+                Vector3 scale = spawned.transform.localScale;
+                spawned.transform.localScale = new Vector3(-scale.x, scale.y, scale.z);
+                entity.vel *= -1;
             }
             // The always-loaded state carries over so the spawned entity also runs outside the
             // loader.
             if (alwaysLoaded)
             {
-                par.loaded = true;
-                par.alwaysLoaded = true;
+                entity.loaded = true;
+                entity.alwaysLoaded = true;
             }
         }
-        SpriteRenderer sprite = escort.GetComponent<SpriteRenderer>();
+        SpriteRenderer sprite = spawned.GetComponent<SpriteRenderer>();
         if (sprite != null)
         {
             sprite.sprite = spawn.GetComponent<SpriteRenderer>().sprite;
@@ -135,15 +135,15 @@ public class Spawner : MonoBehaviour
                 if (themeApplier.thisZone != null)
                 {
                     sprite.sprite = themeApplier.GetThemeSprite(themeApplier.thisZone);
-                    if (escort.GetComponent<Animator>() != null)
-                        escort.GetComponent<Animator>().runtimeAnimatorController = themeApplier.GetThemeAnimation(themeApplier.thisZone);
+                    if (spawned.GetComponent<Animator>() != null)
+                        spawned.GetComponent<Animator>().runtimeAnimatorController = themeApplier.GetThemeAnimation(themeApplier.thisZone);
                 }
                 else
                 {
                     sprite.sprite = themeApplier.GetThemeSprite(FindObjectOfType<SubareaZone>());
-                    if (escort.GetComponent<Animator>() != null)
+                    if (spawned.GetComponent<Animator>() != null)
                     {
-                        escort.GetComponent<Animator>().runtimeAnimatorController = themeApplier.GetThemeAnimation(FindObjectOfType<SubareaZone>());
+                        spawned.GetComponent<Animator>().runtimeAnimatorController = themeApplier.GetThemeAnimation(FindObjectOfType<SubareaZone>());
                     }
                 }
             }

@@ -15,8 +15,7 @@ public class SpecialThemeApplier : ThemeApplier
         spriteRenderers = new List<SpriteRenderer>();
         // Inactive children are included. The list is built once, so renderers added later are not
         // themed.
-        SpriteRenderer[] spriteRendererz = GetComponentsInChildren<SpriteRenderer>(true);
-        foreach (SpriteRenderer sr in spriteRendererz)
+        foreach (SpriteRenderer sr in GetComponentsInChildren<SpriteRenderer>(true))
         {
             spriteRenderers.Add(sr);
         }
@@ -34,24 +33,24 @@ public class SpecialThemeApplier : ThemeApplier
         // run.
         if (triggered || subarea == thisZone) return;
         thisZone = subarea;
-        foreach (SpriteRenderer e in spriteRenderers)
+        foreach (SpriteRenderer spriteRenderer in spriteRenderers)
         {
-            foreach (SpriteReplace c in catalouge)
+            foreach (SpriteReplace replace in catalouge)
             {
                 // Only the first catalogue entry whose initial matches the renderer's current
                 // sprite is used.
-                if (c.initial == e.sprite)
+                if (replace.initial == spriteRenderer.sprite)
                 {
                     triggered = false;
-                    foreach (Spriteset s in c.spritesets)
+                    foreach (Spriteset set in replace.spritesets)
                     {
-                        if (s.gameStyle == GameManager.gamestyle)
+                        if (set.gameStyle == GameManager.gamestyle)
                         {
                             // An empty theme matches any area, and the first match in array order
                             // wins.
-                            if (s.theme == subarea.theme || s.theme == "")
+                            if (set.theme == subarea.theme || set.theme == "")
                             {
-                                SwapSprites(e, s); break;
+                                SwapSprites(spriteRenderer, set); break;
                             }
                         }
                     }
@@ -59,13 +58,13 @@ public class SpecialThemeApplier : ThemeApplier
                     // style is tried next.
                     if (!triggered)
                     {
-                        foreach (Spriteset s in c.spritesets)
+                        foreach (Spriteset set in replace.spritesets)
                         {
-                            if (s.gameStyle == GameManager.gamestyle)
+                            if (set.gameStyle == GameManager.gamestyle)
                             {
-                                if (s.theme == "Ground" || s.theme == "")
+                                if (set.theme == "Ground" || set.theme == "")
                                 {
-                                    SwapSprites(e, s); break;
+                                    SwapSprites(spriteRenderer, set); break;
                                 }
                             }
                         }

@@ -100,61 +100,60 @@ public class SpriteFontDisplay : MonoBehaviour
                 // reconfigured.
                 if (i >= reloadTextCheckLiteral.Length)
                 {
-                    GameObject j = Instantiate(baseSprite, transform.position, transform.rotation);
-                    characters.Add(j);
-                    j.SetActive(true);
-                    if (j.GetComponent<RectTransform>() != null)
+                    GameObject character = Instantiate(baseSprite, transform.position, transform.rotation);
+                    characters.Add(character);
+                    character.SetActive(true);
+                    if (character.GetComponent<RectTransform>() != null)
                     {
-                        j.GetComponent<RectTransform>().SetParent(gameObject.GetComponent<RectTransform>());
+                        character.GetComponent<RectTransform>().SetParent(gameObject.GetComponent<RectTransform>());
                     }
                     else
                     {
-                        j.transform.SetParent(gameObject.transform);
+                        character.transform.SetParent(gameObject.transform);
                     }
                 }
-                UnityEngine.UI.Image sprite1 = characters[i].GetComponent<UnityEngine.UI.Image>();
-                if (sprite1 != null)
+                UnityEngine.UI.Image image = characters[i].GetComponent<UnityEngine.UI.Image>();
+                if (image != null)
                 {
-                    RectTransform rtf = GetComponent<RectTransform>();
-                    sprite1.sprite = FindObjectOfType<FontManager>().GetSprite(font, textLiteral.Substring(i, 1));
-                    sprite1.color = FindObjectOfType<FontManager>().GetColor(color);
-                    sprite1.material = FindObjectOfType<FontManager>().GetMaterial(color);
+                    image.sprite = FindObjectOfType<FontManager>().GetSprite(font, textLiteral.Substring(i, 1));
+                    image.color = FindObjectOfType<FontManager>().GetColor(color);
+                    image.material = FindObjectOfType<FontManager>().GetMaterial(color);
                     // A character with no sprite in the font is hidden but still takes up one slot
                     // of spacing.
-                    characters[i].SetActive(sprite1.sprite != null);
+                    characters[i].SetActive(image.sprite != null);
                     if (align == "center")
                     {
                         // Centring uses the whole literal length: 3 characters at spacing 1 sit at
                         // -1, 0 and 1.
-                        sprite1.rectTransform.localPosition = new Vector3(spacing * (-textLiteral.Length / 2f + 0.5f + nPos.x), spacing * nPos.y, 0);
+                        image.rectTransform.localPosition = new Vector3(spacing * (-textLiteral.Length / 2f + 0.5f + nPos.x), spacing * nPos.y, 0);
                     } else if (align == "right")
                     {
                         // Right alignment ends the text at the origin: 3 characters at spacing 1
                         // sit at -2, -1 and 0.
-                        sprite1.rectTransform.GetComponent<RectTransform>().localPosition = new Vector3(spacing * (nPos.x - textLiteral.Length + 1), spacing * nPos.y, 0);
+                        image.rectTransform.localPosition = new Vector3(spacing * (nPos.x - textLiteral.Length + 1), spacing * nPos.y, 0);
                     } else
                     {
-                        sprite1.rectTransform.GetComponent<RectTransform>().localPosition = new Vector3(spacing * nPos.x, spacing * nPos.y, 0);
+                        image.rectTransform.localPosition = new Vector3(spacing * nPos.x, spacing * nPos.y, 0);
                     }
-                    sprite1.rectTransform.GetComponent<RectTransform>().localScale = new Vector3(1, 1, 1);
+                    image.rectTransform.localScale = new Vector3(1, 1, 1);
                 }
 
-                SpriteRenderer sprite2 = characters[i].GetComponent<SpriteRenderer>();
-                if (sprite2 != null)
+                SpriteRenderer spriteRenderer = characters[i].GetComponent<SpriteRenderer>();
+                if (spriteRenderer != null)
                 {
-                    sprite2.sprite = FindObjectOfType<FontManager>().GetSprite(font, textLiteral.Substring(i, 1));
-                    sprite2.color = FindObjectOfType<FontManager>().GetColor(color);
-                    sprite2.material = FindObjectOfType<FontManager>().GetMaterial(color);
-                    characters[i].SetActive(sprite2.sprite != null);
+                    spriteRenderer.sprite = FindObjectOfType<FontManager>().GetSprite(font, textLiteral.Substring(i, 1));
+                    spriteRenderer.color = FindObjectOfType<FontManager>().GetColor(color);
+                    spriteRenderer.material = FindObjectOfType<FontManager>().GetMaterial(color);
+                    characters[i].SetActive(spriteRenderer.sprite != null);
                     if (align == "center")
                     {
-                        sprite2.transform.localPosition = new Vector3(spacing * (-textLiteral.Length / 2f + 0.5f + nPos.x), spacing * nPos.y, 0);
+                        spriteRenderer.transform.localPosition = new Vector3(spacing * (-textLiteral.Length / 2f + 0.5f + nPos.x), spacing * nPos.y, 0);
                     } else if (align == "right")
                     {
-                        sprite2.transform.localPosition = new Vector3(spacing * (nPos.x - textLiteral.Length + 1), spacing * nPos.y, 0);
+                        spriteRenderer.transform.localPosition = new Vector3(spacing * (nPos.x - textLiteral.Length + 1), spacing * nPos.y, 0);
                     } else
                     {
-                        sprite2.transform.localPosition = new Vector3(spacing * nPos.x, spacing * nPos.y, 0);
+                        spriteRenderer.transform.localPosition = new Vector3(spacing * nPos.x, spacing * nPos.y, 0);
                     }
                 }
             }
@@ -174,42 +173,42 @@ public class SpriteFontDisplay : MonoBehaviour
     /// Returns the text with tags removed. It records each tag and the literal index it applies
     /// before. A tag must be closed with "}" or Substring runs past the end.
     /// </summary>
-    private string GetLiteral(string n)
+    private string GetLiteral(string tagged)
     {
         effects.Clear();
         effectIndeces.Clear();
-        string m = "";
-        for (int i = 0; i < n.Length; i++)
+        string literal = "";
+        for (int i = 0; i < tagged.Length; i++)
         {
-            if (n.Substring(i, 1) == "{")
+            if (tagged.Substring(i, 1) == "{")
             {
                 i++;
-                string s = "";
-                while (n.Substring(i, 1) != "}")
+                string effect = "";
+                while (tagged.Substring(i, 1) != "}")
                 {
-                    if (n.Substring(i, 1) == "{")
+                    if (tagged.Substring(i, 1) == "{")
                     {
                         // A "{" inside a tag emits a literal "{", so "{{}" yields "{" and an empty
                         // tag.
-                        m += "{";
+                        literal += "{";
                     }
                     else
                     {
-                        s += n.Substring(i, 1);
+                        effect += tagged.Substring(i, 1);
                     }
                     i++;
                 }
-                effects.Add(s);
-                effectIndeces.Add(m.Length);
+                effects.Add(effect);
+                effectIndeces.Add(literal.Length);
             }
-            else if (n.Substring(i, 1) == "\n")
+            else if (tagged.Substring(i, 1) == "\n")
             {
                 effects.Add("newline");
-                effectIndeces.Add(m.Length);
+                effectIndeces.Add(literal.Length);
             }
             else
             {
-                m += n.Substring(i, 1);
+                literal += tagged.Substring(i, 1);
             }
             if (effects.Count > 0)
             {
@@ -222,12 +221,12 @@ public class SpriteFontDisplay : MonoBehaviour
                 }
                 if (effects[j] == "playername")
                 {
-                    m += Settings.characterSelection[0].ToUpper();
+                    literal += Settings.characterSelection[0].ToUpper();
                     effects.RemoveAt(j);
                     effectIndeces.RemoveAt(j);
                 }
             }
         }
-        return m;
+        return literal;
     }
 }

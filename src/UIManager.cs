@@ -38,12 +38,12 @@ public class UIManager : MonoBehaviour {
     public Image roulette;
     public Image rouletteItem;
     public SpriteFontDisplay rouletteLabel;
-    Roulette rController;
+    Roulette rouletteController;
 
     public GameObject getPowerup;
 
     private void Start() {
-        rController = GetComponent<Roulette>();
+        rouletteController = GetComponent<Roulette>();
 
         if (moonCollectedIcons.Count > 0)
         {
@@ -57,13 +57,13 @@ public class UIManager : MonoBehaviour {
             moonTracker = true;
 
             for (int i = 0; i < LevelManager.moons.Length; i++) {
-                Image m = Instantiate(moonIcon);
-                m.transform.SetParent(moons.transform);
+                Image icon = Instantiate(moonIcon);
+                icon.transform.SetParent(moons.transform);
                 // Five icons per row, 25 units apart; for example, i = 7 gives column 2 and row 1,
                 // so (-316, 129.675).
-                m.GetComponent<RectTransform>().anchoredPosition = new Vector2(-366f+25f*(i%5), 154.675f-25f*((int)Mathf.Floor(i/5)));
-                m.GetComponent<RectTransform>().localScale = new Vector3(1,1,1);
-                moonIcons.Add(m);
+                icon.GetComponent<RectTransform>().anchoredPosition = new Vector2(-366f+25f*(i%5), 154.675f-25f*(i/5));
+                icon.GetComponent<RectTransform>().localScale = new Vector3(1,1,1);
+                moonIcons.Add(icon);
             }
         }
 
@@ -145,7 +145,7 @@ public class UIManager : MonoBehaviour {
         {
             // The roulette is drawn fully opaque at 50 or more coins, or while it is spinning, and
             // faded otherwise.
-            if (GameManager.coins >= 50 || (rController != null && rController.active))
+            if (GameManager.coins >= 50 || (rouletteController != null && rouletteController.active))
             {
                 roulette.color = new Color32(220, 220, 220, 255); 
                 rouletteItem.color = new Color32(255, 255, 225, 255);
@@ -220,10 +220,10 @@ public class UIManager : MonoBehaviour {
     {
         if (getPowerup != null)
         {
-            GameObject pw = Instantiate(getPowerup);
-            pw.GetComponent<RectTransform>().SetParent(GetComponent<RectTransform>());
-            pw.GetComponent<RectTransform>().localScale = new Vector3(1, 1, 1);
-            StartCoroutine(PowerupGetAnimationCoroutine(p, pw));
+            GameObject icon = Instantiate(getPowerup);
+            icon.GetComponent<RectTransform>().SetParent(GetComponent<RectTransform>());
+            icon.GetComponent<RectTransform>().localScale = new Vector3(1, 1, 1);
+            StartCoroutine(PowerupGetAnimationCoroutine(p, icon));
         }
     }
 
@@ -231,19 +231,19 @@ public class UIManager : MonoBehaviour {
     /// Shows the themed icon of powerup p for two seconds, then destroys it; p indexes
     /// PlayerPrefabs.powerups.
     /// </summary>
-    IEnumerator PowerupGetAnimationCoroutine(int p, GameObject pw)
+    IEnumerator PowerupGetAnimationCoroutine(int p, GameObject icon)
     {
         GameObject powerup = FindObjectOfType<PlayerPrefabs>().powerups[p];
         if (powerup != null)
         {
-            pw.GetComponent<Image>().sprite = powerup.GetComponent<ThemeApplier>().GetThemeSprite(FindObjectOfType<SubareaZone>());
+            icon.GetComponent<Image>().sprite = powerup.GetComponent<ThemeApplier>().GetThemeSprite(FindObjectOfType<SubareaZone>());
         }
 
-        pw.SetActive(true);
+        icon.SetActive(true);
         yield return new WaitForSeconds(2);
 
-        pw.SetActive(false);
-        Destroy(pw);
+        icon.SetActive(false);
+        Destroy(icon);
     }
     
 }

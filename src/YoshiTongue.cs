@@ -28,14 +28,14 @@ public class YoshiTongue : MonoBehaviour
 
                     // Stripping colliders, joints and bodies keeps the object from re-triggering
                     // or being moved by physics while it rides the tongue tip.
-                    foreach (Collider2D i in thing.GetComponentsInChildren<Collider2D>()) {
-                        Destroy(i);
+                    foreach (Collider2D collider in thing.GetComponentsInChildren<Collider2D>()) {
+                        Destroy(collider);
                     }
-                    foreach (Joint2D i in thing.GetComponentsInChildren<Joint2D>()) {
-                        Destroy(i);
+                    foreach (Joint2D joint in thing.GetComponentsInChildren<Joint2D>()) {
+                        Destroy(joint);
                     }
-                    foreach (Rigidbody2D i in thing.GetComponentsInChildren<Rigidbody2D>()) {
-                        Destroy(i);
+                    foreach (Rigidbody2D body in thing.GetComponentsInChildren<Rigidbody2D>()) {
+                        Destroy(body);
                     }
 
                     // When a fire snake tail was caught, its parent is the one disabled and carried.
@@ -48,11 +48,11 @@ public class YoshiTongue : MonoBehaviour
             }
         }
         if (thing.GetComponent<Berry>() != null && eatenEntity == null) {
-            foreach (Collider2D i in thing.GetComponentsInChildren<Collider2D>()) {
-                Destroy(i);
+            foreach (Collider2D collider in thing.GetComponentsInChildren<Collider2D>()) {
+                Destroy(collider);
             }
-            foreach (Rigidbody2D i in thing.GetComponentsInChildren<Rigidbody2D>()) {
-                Destroy(i);
+            foreach (Rigidbody2D body in thing.GetComponentsInChildren<Rigidbody2D>()) {
+                Destroy(body);
             }
 
             thing.transform.SetParent(tongueTip.transform);
@@ -61,14 +61,14 @@ public class YoshiTongue : MonoBehaviour
             eatenEntity = thing;
         }
         if (thing.GetComponent<CollectableController>() != null && eatenEntity == null) {
-            foreach (Collider2D i in thing.GetComponentsInChildren<Collider2D>()) {
-                Destroy(i);
+            foreach (Collider2D collider in thing.GetComponentsInChildren<Collider2D>()) {
+                Destroy(collider);
             }
-            foreach (Rigidbody2D i in thing.GetComponentsInChildren<Rigidbody2D>()) {
-                Destroy(i);
+            foreach (Rigidbody2D body in thing.GetComponentsInChildren<Rigidbody2D>()) {
+                Destroy(body);
             }
-            foreach (PSwap i in thing.GetComponentsInChildren<PSwap>()) {
-                Destroy(i);
+            foreach (PSwap swap in thing.GetComponentsInChildren<PSwap>()) {
+                Destroy(swap);
             }
 
             thing.transform.SetParent(tongueTip.transform);
