@@ -107,9 +107,9 @@ public class AudioManager : MonoBehaviour
         // Invincibility above 1 s counts as star power. Priority: star beats P-switch, a
         // collection track beats star, and without star the P-switch beats the track.
         bool invincible = false;
-        foreach (PlayerBehavior playerManager in GameManager.instance.players)
+        foreach (PlayerBehavior player in GameManager.instance.players)
         {
-            if (playerManager.invincibility > 1f)
+            if (player.invincibility > 1f)
             {
                 invincible = true;
                 break;

@@ -318,9 +318,9 @@ public class BlockController : MonoBehaviour
             PlayerBehavior player = m.gameObject.GetComponent<PlayerBehavior>();
             if (player != null) {
                 // For a player, the BoxCollider2D height is replaced by a fixed height: 1, or 0.75
-                // when powerup is 9.
+                // when the player is Mini.
                 size.y = 1; //super mushroom default
-                if (player.powerup == 9) {size.y = 0.75f;}
+                if (player.powerup == (int)Utils.Powerup.Mini) {size.y = 0.75f;}
             }
             // The switch fires only when pressed from above while overlapping horizontally, with a
             // 1/16 unit tolerance.
@@ -332,11 +332,11 @@ public class BlockController : MonoBehaviour
         } else if (m.tag == "Player") {
             //Trigger player hit
             PlayerBehavior pb = m.GetComponent<PlayerBehavior>();
-            // The horizontal tolerance is widened by 0.42, or by 0.21 when powerup is 9.
-            float extra = (pb.powerup == 9) ? 0.21f : 0.42f;
+            // The horizontal tolerance is widened by 0.42, or by 0.21 when the player is Mini.
+            float extra = (pb.powerup == (int)Utils.Powerup.Mini) ? 0.21f : 0.42f;
             // Raises the checked point by 1 for a big, non-crouching player, so the head has to be
             // below the block's bottom edge.
-            float extra2 = (pb.powerup == 9) ? -0.125f : ((pb.powerup > 0 && !m.GetComponent<PlayerBehavior>().crouch) ? 1f : 0f);
+            float extra2 = (pb.powerup == (int)Utils.Powerup.Mini) ? -0.125f : ((pb.powerup > 0 && !m.GetComponent<PlayerBehavior>().crouch) ? 1f : 0f);
                 if (m.transform.position.y + extra2 < transform.position.y - (transform.localScale.y * spriteSize.y)/2f && 
                         Mathf.Abs(m.transform.position.x - transform.position.x) < (transform.localScale.x * spriteSize.x)/2f + extra) {
                     Trigger(m);
@@ -379,9 +379,9 @@ public class BlockController : MonoBehaviour
         }
 
         if (blockName == "Donut") {
-            // The donut counts down only while a player stands still on top of it and powerup is
-            // not 9.
-            if (m.tag == "Player" && m.transform.position.y >= transform.position.y && m.GetComponent<PlayerBehavior>().powerup != 9 && Mathf.Abs(m.GetComponent<Rigidbody2D>().velocity.y) < 0.01 && metadata[0] < 1 && metadata[5] == 0) {
+            // The donut counts down only while a player stands still on top of it and is not
+            // Mini.
+            if (m.tag == "Player" && m.transform.position.y >= transform.position.y && m.GetComponent<PlayerBehavior>().powerup != (int)Utils.Powerup.Mini && Mathf.Abs(m.GetComponent<Rigidbody2D>().velocity.y) < 0.01 && metadata[0] < 1 && metadata[5] == 0) {
                 metadata[5] = 1;
                 animator.SetInteger("State", 1);
                 metadata[0] += Time.deltaTime;
@@ -446,8 +446,8 @@ public class BlockController : MonoBehaviour
                 ResetBump(o);
                 if (item == null) { //Coin
                     // An empty brick breaks for a powered-up player, a player riding "Yoshi", or
-                    // any non-player hitter; a small player or powerup 9 only bumps it.
-                    if (o.GetComponent<PlayerBehavior>() == null || (o.GetComponent<PlayerBehavior>().powerup != 0 && o.GetComponent<PlayerBehavior>().powerup != 9) || o.GetComponent<PlayerBehavior>().mount == "Yoshi") {
+                    // any non-player hitter; a Small or Mini player only bumps it.
+                    if (o.GetComponent<PlayerBehavior>() == null || (o.GetComponent<PlayerBehavior>().powerup != (int)Utils.Powerup.Small && o.GetComponent<PlayerBehavior>().powerup != (int)Utils.Powerup.Mini) || o.GetComponent<PlayerBehavior>().mount == "Yoshi") {
                         BreakBlock();
                     } else {
                         BlockBump();
@@ -555,8 +555,8 @@ public class BlockController : MonoBehaviour
             }
 
             if (o.TryGetComponent<PlayerBehavior>(out PlayerBehavior pb)){ //Let the player jump higher on spring
-                if (pb.powerup == 9 && pb.mount == null) { //Bill
-                    // Powerup 9 without a mount is launched at 80% speed.
+                if (pb.powerup == (int)Utils.Powerup.Mini && pb.mount == null) {
+                    // A Mini player without a mount is launched at 80% speed.
                     r.velocity *= 0.8f;
                 }
                 pb.jumpInit = true;

@@ -1188,7 +1188,7 @@ public class EntityController : MonoBehaviour {
             if (tag == "EnemyProjectile") {
                 PlayerBehavior player = g.GetComponent<PlayerBehavior>();
                 if (player != null) {
-                    if (player.powerup == 6 && player.crouch) {
+                    if (player.powerup == (int)Utils.Powerup.Hammer && player.crouch) {
                         Die();
                     }
                     else {

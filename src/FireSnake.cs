@@ -39,10 +39,10 @@ public class FireSnake : EntityController
         }
         if (alive)
         {
-            GameObject col = collider.gameObject;
-            if (col.tag == "Player")
+            GameObject other = collider.gameObject;
+            if (other.tag == "Player")
             {
-                if (col.GetComponent<PlayerBehavior>().invincibility > 0f)
+                if (other.GetComponent<PlayerBehavior>().invincibility > 0f)
                 {
                     EnableMovement(false);
                     AudioManager.instance.PlaySound("Knock");
@@ -52,12 +52,12 @@ public class FireSnake : EntityController
                 }
                 else
                 {
-                    col.GetComponent<PlayerBehavior>().TakeDamage();
+                    other.GetComponent<PlayerBehavior>().TakeDamage();
                 }
             }
-            else if (col.layer == 6 && !chargingJump)
+            else if (other.layer == 6 && !chargingJump)
             {
-                if (bVel != 0 && col.transform.position.y < transform.position.y && bCooldown <= 0)
+                if (bVel != 0 && other.transform.position.y < transform.position.y && bCooldown <= 0)
                 {
                     OrientToPlayer(true);
                     chargingJump = true;
@@ -65,18 +65,18 @@ public class FireSnake : EntityController
                     vel = 0;
                 }
             }
-            else if (col.tag == "KO")
+            else if (other.tag == "KO")
             {
                 AudioManager.instance.PlaySound("Knock");
                 DropTimers();
                 Die();
             }
 
-            if (col.tag == "BumpedBlock")
+            if (other.tag == "BumpedBlock")
             {
                 // Only counts when the snake stands on top of the block, more than 0.9 units above
                 // its position.
-                if (transform.position.y > col.transform.position.y + 0.9f)
+                if (transform.position.y > other.transform.position.y + 0.9f)
                 {
                     AudioManager.instance.PlaySound("Knock");
                     DropTimers();

@@ -129,7 +129,7 @@ public class GameManager : MonoBehaviour
         // Timer, p-switch countdown and distance all freeze while entity movement is off.
         if (allowEntityMovement)
         {
-            timer -= (timerRate) * Time.deltaTime;
+            timer -= timerRate * Time.deltaTime;
 
             if (pSwitchTimer > 0)
             {
@@ -157,7 +157,7 @@ public class GameManager : MonoBehaviour
             {
                 // The rate speeds up past 500. At 500 it is about (1250^0.0315) - 0.25 ≈ 1.00, so
                 // there is no jump. At 1000 it is 1750^(100/2000) - 0.25 ≈ 1.20.
-                timerRate = Mathf.Pow((float)distance + 750, Mathf.Pow((float)distance, 2f / 3f) / 2000) - 0.25f;
+                timerRate = Mathf.Pow(distance + 750, Mathf.Pow(distance, 2f / 3f) / 2000) - 0.25f;
             }
         }
         else if (gamemode == "level" || gamemode == "temple" || gamemode == "bonus")

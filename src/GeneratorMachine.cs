@@ -95,7 +95,7 @@ public class GeneratorMachine : MonoBehaviour
                 player.Costume("victory");
                 crystalStar.transform.rotation = Quaternion.Euler(Vector3.zero);
                 // The star is held higher over a powered-up player.
-                crystalStar.transform.position = player.transform.position + Vector3.up * (player.powerup == 0 ? 1.5f : 2.5f);
+                crystalStar.transform.position = player.transform.position + Vector3.up * (player.powerup == (int)Utils.Powerup.Small ? 1.5f : 2.5f);
                 crystalStar.SetActive(true);
                 ui.dialouge.text = "     YOU GOT A{n}   CRYSTAL STAR!";
 

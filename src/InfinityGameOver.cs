@@ -31,13 +31,13 @@ public class InfinityGameOver : MonoBehaviour
     public void Activate()
     {
         // A strictly greater check, so tying the high score neither saves nor shows the banner.
-        bool b = GameManager.distance > RTIManager.thisHighScore;
-        if (b)
+        bool isNewHighScore = GameManager.distance > RTIManager.thisHighScore;
+        if (isNewHighScore)
             RTIManager.UpdateHighScore(GameManager.distance);
 
         gameObject.SetActive(true);
         score.text = "SCORE: " + GameManager.distance;
         highScore.text = "HIGH SCORE: " + RTIManager.thisHighScore;
-        newHighScore.gameObject.SetActive(b);
+        newHighScore.gameObject.SetActive(isNewHighScore);
     }
 }

@@ -37,8 +37,7 @@ public class MobileControls : MonoBehaviour
             joystick.OnPointerUp(null);
             elements.SetActive(false);
 
-            MobileButton[] b = elements.GetComponentsInChildren<MobileButton>(true);
-            foreach (MobileButton button in b)
+            foreach (MobileButton button in elements.GetComponentsInChildren<MobileButton>(true))
             {
                 button.StopAllCoroutines();
                 button.state = MobileButton.ButtonState.Released;

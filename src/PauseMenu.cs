@@ -81,10 +81,9 @@ public class PauseMenu : MonoBehaviour
                 submenu.SetActive(false);
             }
 
-            PlayerBehavior[] playerList = FindObjectsOfType<PlayerBehavior>();
-            foreach (PlayerBehavior pl in playerList)
+            foreach (PlayerBehavior player in FindObjectsOfType<PlayerBehavior>())
             {
-                pl.RefreshSprites();
+                player.RefreshSprites();
             }
         }
 	}
@@ -97,10 +96,9 @@ public class PauseMenu : MonoBehaviour
         pauseMenu.SetActive (paused);
 
         // Rethemes the pause menu for the current subarea every time it opens.
-        ThemeApplier[] list = GetComponentsInChildren<ThemeApplier>();
-        foreach (ThemeApplier t in list)
+        foreach (ThemeApplier applier in GetComponentsInChildren<ThemeApplier>())
         {
-            t.ApplyTheme(FindObjectOfType<SubareaZone>());
+            applier.ApplyTheme(FindObjectOfType<SubareaZone>());
         }
 
         FindObjectOfType<MenuPanel>().ResetSelection();

@@ -388,7 +388,7 @@ public class SaveManager : MonoBehaviour
             }
             // Character 95 is '_', the field separator. It is swapped for "¢" so the key never
             // adds a field when the code is split.
-            if (((ushort)(hash + 33)) == 95)
+            if (hash + 33 == 95)
                 key += "¢";
             else
                 key += ((char)(hash + 33)).ToString();
@@ -406,9 +406,7 @@ public class SaveManager : MonoBehaviour
     /// </summary>
     static string CompressSaveCode(string code)
     {
-        string str = null;
-
-        str = "";
+        string str = "";
         for (int a = 0; a < code.Length; a++)
         {
             if (a < code.Length - 1 && code[a] == 'c' && code[a + 1] == 'i')
@@ -435,9 +433,7 @@ public class SaveManager : MonoBehaviour
                 str += ((char)(190 + n)).ToString();
             str += c;
         }
-        code = str;
-
-        return code;
+        return str;
     }
 
     /// <summary>
@@ -446,9 +442,7 @@ public class SaveManager : MonoBehaviour
     /// </summary>
     static string UncompressSaveCode(string code)
     {
-        string str = null;
-
-        str = "";
+        string str = "";
         for (int a = 0; a < code.Length; a++)
         {
             int n = 1;
@@ -462,8 +456,6 @@ public class SaveManager : MonoBehaviour
         str = "";
         for (int a = 0; a < code.Length; a++)
             str += code[a] == 161 ? "ci" : code[a].ToString();
-        code = str;
-
-        return code;
+        return str;
     }
 }

@@ -44,9 +44,9 @@ public class Settings : MonoBehaviour
         sfxVolume = PlayerPrefs.GetFloat("settings/sfxVolume", 1);
         // With no saved key, auto sprint defaults to on for Mobile and off elsewhere. Booleans are
         // stored as int 1/0.
-        enableAutoSprint = (PlayerPrefs.GetInt("settings/autosprintI", GameManager.platform == GameManager.Platform.Mobile ? 1 : 0) == 1) ? true : false;
-        enableFPSCounter = (PlayerPrefs.GetInt("settings/fpsCounterI", 0) == 1) ? true : false;
-        enableHitStops = (PlayerPrefs.GetInt("settings/hitStops", 1) == 1) ? true : false;
+        enableAutoSprint = PlayerPrefs.GetInt("settings/autosprintI", GameManager.platform == GameManager.Platform.Mobile ? 1 : 0) == 1;
+        enableFPSCounter = PlayerPrefs.GetInt("settings/fpsCounterI", 0) == 1;
+        enableHitStops = PlayerPrefs.GetInt("settings/hitStops", 1) == 1;
         if (autoSprintEnabledText != null)
         {
             autoSprintEnabledText.text = enableAutoSprint ? "ON" : "OFF";

@@ -19,7 +19,7 @@ public class Utils : MonoBehaviour
     }
 
     static int base64ToInt(char digit) { 
-        int n = (int)digit;
+        int n = digit;
 
         if (48 <= n && n <= 57) 
             return n-48;
