@@ -15,13 +15,13 @@ public class Cloud : MonoBehaviour
 				// the overrideEntityCollision instance reparented onto the rider.
 				foreach (Collider2D collider in entity.GetComponentsInChildren<Collider2D>())
 				{
-					global::UnityEngine.Object.Destroy(collider);
+					Destroy(collider);
 				}
 				foreach (PlatformEffector2D effector in entity.GetComponentsInChildren<PlatformEffector2D>())
 				{
-					global::UnityEngine.Object.Destroy(effector);
+					Destroy(effector);
 				}
-				GameObject collision = global::UnityEngine.Object.Instantiate<GameObject>(this.overrideEntityCollision, this.rider.transform.position, this.rider.transform.rotation);
+				GameObject collision = Instantiate(this.overrideEntityCollision, this.rider.transform.position, this.rider.transform.rotation);
 				collision.transform.SetParent(this.rider.transform);
 				// The first child is moved each time, as moving one shifts the rest down.
 				while (collision.transform.childCount > 0)
@@ -159,7 +159,7 @@ public class Cloud : MonoBehaviour
 						player.vehicle = null;
 					}
 				}
-				global::UnityEngine.Object.Destroy(base.gameObject);
+				Destroy(base.gameObject);
 				return;
 			}
 			if (this.despawnTimer < 2f)

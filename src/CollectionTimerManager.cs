@@ -168,16 +168,16 @@ public class CollectionTimerManager : MonoBehaviour
 
     public int GetCollectedFacetCount()
     {
-        int count = 0;
+        int collected = 0;
 
         foreach (GameObject g in facets)
         {
             if (g == null)
             {
-                count++;
+                collected++;
             }
         }
 
-        return count;
+        return collected;
     }
 }

@@ -72,31 +72,31 @@ public class EntityStack : MonoBehaviour {
                     go.transform.position = new Vector3(stackComponents[i - 1].transform.position.x + (i % 2 == 0 ? 0.0625f : -0.0625f) * Mathf.Sin(velChangeDelay * 4f),
                         Mathf.Max(stackComponents[i - 1].transform.position.y + yOffset, go.transform.position.y),
                         go.transform.position.z);
-                EntityController enCont = go.GetComponent<EntityController>();
-                if (enCont != null) {
+                EntityController member = go.GetComponent<EntityController>();
+                if (member != null) {
                     if (i == 0)
-                        enCont.edgeAction = edgeActions[0];
+                        member.edgeAction = edgeActions[0];
                     else
-                        enCont.edgeAction = EntityController.EdgeAction.None;
+                        member.edgeAction = EntityController.EdgeAction.None;
                     // A loaded member marks members below it as loaded, stopping at the first one
                     // already loaded.
-                    if (enCont.loaded)
+                    if (member.loaded)
                         for (int j = i - 1; j >= 0; j--) {
-                            EntityController parentEnCont = stackComponents[j].GetComponent<EntityController>();
-                            if (parentEnCont != null) {
-                                if (parentEnCont.loaded) break;
-                                else parentEnCont.loaded = true;
+                            EntityController lowerMember = stackComponents[j].GetComponent<EntityController>();
+                            if (lowerMember != null) {
+                                if (lowerMember.loaded) break;
+                                else lowerMember.loaded = true;
                             }
                         }
                     // A member's new speed becomes the stack speed only after velChangeDelay runs
                     // out, and then the delay resets to 0.2 s. Until then the member is forced
                     // back to the shared speed and faced to match.
-                    if (enCont.vel != vel) {
+                    if (member.vel != vel) {
                         if (velChangeDelay < 0f) {
-                            vel = enCont.vel;
+                            vel = member.vel;
                             velChangeDelay = 0.2f;
                         } else {
-                            enCont.vel = vel;
+                            member.vel = vel;
                             Vector3 scale = go.transform.localScale;
                             // A shared speed of zero has no side, so the member keeps its facing.
                             if (vel != 0f)

@@ -25,7 +25,7 @@ public class Scroller : MonoBehaviour
             gameObject.GetComponent<RectTransform>().pivot = new Vector2(gameObject.GetComponent<RectTransform>().pivot.x, bounds.x);
         }
         if(gameObject.GetComponent<RectTransform>().pivot.y > bounds.y){
-            gameObject.GetComponent<RectTransform>().pivot = new Vector3(gameObject.GetComponent<RectTransform>().pivot.x, bounds.y);
+            gameObject.GetComponent<RectTransform>().pivot = new Vector2(gameObject.GetComponent<RectTransform>().pivot.x, bounds.y);
         }
     }
 }
